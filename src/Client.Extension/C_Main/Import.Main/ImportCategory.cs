@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Microsoft.Extensions.Logging;
+using PELDEBEX.Client.Access.Cache;
+using PELDEBEX.Client.Access.Proxy;
+using PELDEBEX.Client.Framework;
+using PELDEBEX.Client.Framework.Business;
+using PELDEBEX.Client.Global;
+using PELDEBEX.ServerCluster.Client;
+using PELDEBEX.ServerCluster.Entity;
+using PELDEBEX.ServerCluster.Object;
+using PELDEBEX.ServerCluster.Relation;
+using PELDEBEX.Utils.Common;
+
+namespace PELDEBEX.Client.Import.Main;
+
+public class ImportCategoryService
+{
+    private static readonly Microsoft.Extensions.Logging.ILogger s_logger = AppLogger.CreateLogger(
+        System.Reflection.MethodBase.GetCurrentMethod()?.DeclaringType);
+
+    /// <summary>
+    /// Delegate invoke when onDone
+    /// </summary>
+    public event DoneDlg OnDone;
+
+    /// <summary>
+    /// Import
+    /// </summary>
+    public void ImportData(string filePath, Guid parentCategoryId, IProgress<AsyncRequestProgress> progress = null)
+    {
+        DataTable data = CSVReaderUtils.GetData(filePath);
+        Process(data, parentCategoryId, progress);
+    }
+
+    /// <summary>
+    /// Process
+    /// </summary>
+    public void Process(DataTable dataTable, Guid parentCategoryId, IProgress<AsyncRequestProgress> progress)
+    {
+        if (dataTable == null)
+        {
+            return;
+        }
+        List<string> list = new List<string>();
+        Dictionary<string, DataColumn> dictionary = new Dictionary<string, DataColumn>();
+        try
+        {
+            foreach (DataColumn column in dataTable.Columns)
+            {
+                string columnName = column.ColumnName;
+                if (StringUtils.EqualsInvariant(columnName, NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13088)))
+                {
+                    dictionary[NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13088)] = column;
+                }
+                else if (StringUtils.EqualsInvariant(columnName, NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13120)))
+                {
+                    dictionary[NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13120)] = column;
+                }
+            }
+            if (dictionary.Count != 2)
+            {
+                list.Add(Language.LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13150)));
+                OnDone?.Invoke(this, false, list);
+                return;
+            }
+            int count = dataTable.Rows.Count;
+            int num = 0;
+            foreach (DataRow row in dataTable.Rows)
+            {
+                if (progress != null)
+                {
+                    progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, num, count, Language.LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13266), new object[3]
+                    {
+                        NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13342),
+                        num + 1,
+                        count
+                    })));
+                }
+                num++;
+                string text = (string)row[dictionary[NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13088)]];
+                string cetegoryName = (string)row[dictionary[NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13120)]];
+                CategoryItem categoryItem = Access.Cache.Shared.CategoryDB.ReadAll().Where((CategoryItem e) => e.ParentId == parentCategoryId).FirstOrDefault((CategoryItem e) => StringUtils.EqualsInvariant(e.Name, cetegoryName));
+                Guid guid = ((categoryItem == null) ? Access.Cache.Shared.CategoryDB.Insert(this, GetCategory(cetegoryName, parentCategoryId)) : categoryItem.Id);
+                string text2 = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13354) + text + NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13362);
+                ProjectShort projectShort = ServerProvider.Server.ProjectDB.ProjectFromTicketId(text2);
+                if (projectShort == null)
+                {
+                    list.Add(Language.LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13368), text));
+                    continue;
+                }
+                Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, guid, EntityType.Project, projectShort.Id, EntityRelationType.Link));
+                foreach (Guid item in from e in ServerProvider.Server.EntityRelationDB.ListAllRelations(EntityType.Project, projectShort.Id, EntityType.Task, EntityRelationType.Child)
+                                      select e.RightId)
+                {
+                    Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, guid, EntityType.Task, item, EntityRelationType.Link));
+                }
+                foreach (Guid item2 in from e in ServerProvider.Server.EntityRelationDB.ListAllRelations(EntityType.Project, projectShort.Id, EntityType.Contact, EntityRelationType.Child)
+                                       select e.RightId)
+                {
+                    Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, guid, EntityType.Contact, item2, EntityRelationType.Link));
+                }
+            }
+            OnDone?.Invoke(this, true, list);
+            if (progress != null)
+            {
+                progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, num, count, NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13462)));
+            }
+        }
+        catch (Exception exception)
+        {
+            s_logger.LogError(exception, NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13474));
+            list.Add(exception.Message);
+            OnDone?.Invoke(this, false, list);
+        }
+    }
+
+    private CategoryLong GetCategory(string name, Guid parentId)
+    {
+        CategoryLong categoryLong = new CategoryLong();
+        CategoryLong categoryLong2 = categoryLong;
+        Category category = new Category
+        {
+            Name = name,
+            ParentId = parentId,
+            OwnerId = Global.Global.LoginUserId
+        };
+        categoryLong2.Category = category;
+        categoryLong.OwnerEntity = new Entity(EntityType.User, Global.Global.LoginUserId);
+        return categoryLong;
+    }
+
+    public delegate void ProgressDlg(object sender, long curValue, long minValue, long maxValue, string message);
+}

@@ -1,0 +1,12 @@
+using PELDEBEX.Client.Language;
+using PELDEBEX.Client.Framework.Business;
+
+namespace PELDEBEX.Client.Import.Main
+{
+    public class Category : BaseImportedProperty
+    {
+        public Category()
+        {
+        }       
+    }
+}

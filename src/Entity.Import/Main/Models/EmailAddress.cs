@@ -1,0 +1,14 @@
+using System;
+
+namespace PELDEBEX.Client.Import.Main
+{
+    public class EmailAddress : BaseImportedProperty
+    {
+        public String Label { get; set; }
+
+        public EmailAddress()
+        {
+
+        }
+    }
+}

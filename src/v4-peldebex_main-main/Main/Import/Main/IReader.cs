@@ -1,0 +1,9 @@
+using System.Data;
+
+namespace PELDEBEX.Client.Import.Main
+{
+    public interface IReader
+    {
+        DataTable GetData(string path);
+    }
+}

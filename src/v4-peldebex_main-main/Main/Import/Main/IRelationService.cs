@@ -1,0 +1,9 @@
+using System;
+
+namespace PELDEBEX.Client.Import.Main
+{
+    public interface IRelationService
+    {
+        void AddRelation(Guid contactId, Guid companyId);
+    }
+}
