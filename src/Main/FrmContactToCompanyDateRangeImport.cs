@@ -290,7 +290,7 @@ namespace PELDEBEX.Client.Import.Main
             Controls.Add(btnChooseFile);
             Controls.Add(txtFilename);
             Controls.Add(lblFilename);
-            Icon = (Icon)resources.GetObject("$this.Icon");
+            Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
             Name = "FrmContactToCompanyDateRangeImport";
             Text = "Importmaske für Kontakt-Firmenbeziehungen";
             ResumeLayout(false);

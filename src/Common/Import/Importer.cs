@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Global = PELDEBEX.Client.Global.Global;
 using LanguageService = PELDEBEX.Client.Language.LanguageService;
 
 using Microsoft.Extensions.Logging;
@@ -30,6 +29,8 @@ using PELDEBEX.Utils.Mail;
 
 namespace PELDEBEX.Client.Import.Main
 {
+    using Global = PELDEBEX.Client.Global.Global;
+
     /// <summary>
     /// Handles Importing of Contacts
     /// </summary>
@@ -114,7 +115,7 @@ namespace PELDEBEX.Client.Import.Main
                 insertOption = InsertOption.Both;
             }
 
-            if (insertOption == InsertOption.None || insertOption == InsertOption.Company)
+            if (insertOption == InsertOption.Both || insertOption == InsertOption.Company)
             {
                 //company information must be inserted first
                 companyIds = ProcessImportedCompanies(importedContact, importParam, ref categories, ref errors);
@@ -127,7 +128,7 @@ namespace PELDEBEX.Client.Import.Main
                 }
             }
 
-            if (insertOption == InsertOption.None || insertOption == InsertOption.Contact)
+            if (insertOption == InsertOption.Both || insertOption == InsertOption.Contact)
             {
                 using (var executionTime = new MeasureExecutionTime("Importer.Insert.CheckContactExist"))
                 {
@@ -200,7 +201,7 @@ namespace PELDEBEX.Client.Import.Main
                 }
             }
 
-            if (insertOption == InsertOption.None)
+            if (insertOption == InsertOption.Both)
             {
                 InsertRelations(retVal, companyIds);
             }
@@ -500,8 +501,8 @@ namespace PELDEBEX.Client.Import.Main
                                 //insert relationship
                                 using (var executionTime2 = new MeasureExecutionTime("Importer.Insert.CategoryRelation"))
                                 {
-                                    if ((((entityType == EntityType.contact && ((linkOption & ContactLinkOption.ContactCategory) > 0))
-                                        || (entityType == EntityType.company) && ((linkOption & ContactLinkOption.CompanyCategory) > 0))
+                                    if ((((entityType == EntityType.contact && ((linkOption & ContactLinkOption.Contact) > 0))
+                                        || (entityType == EntityType.company) && ((linkOption & ContactLinkOption.Company) > 0))
                                         || entityType == EntityType.project
                                         ))
                                     {
@@ -961,7 +962,7 @@ namespace PELDEBEX.Client.Import.Main
             {
                 try
                 {
-                    ContactLong contactLong = new ContactLong { Contact = new Contact(), OwnerEntity = new Entity(EntityType.user, Global.LoginUserId), BusinessEntities = Array.Empty<Entity>() };
+                    ContactLong contactLong = new ContactLong { Contact = new PELDEBEX.ServerCluster.Entity.Contact(), OwnerEntity = new Entity(EntityType.user, Global.LoginUserId), BusinessEntities = Array.Empty<Entity>() };
                     contactLong.Contact.FirstName = importedContact.FirstName;
                     contactLong.Contact.LastName = importedContact.LastName;
                     contactLong.Contact.MiddleName = importedContact.MiddleName;
@@ -1591,13 +1592,13 @@ namespace PELDEBEX.Client.Import.Main
         }
         #region Calendar Import
 
-        internal static bool ImportCalSentence(CalendarSentence calSentence, List<IEntityItem> itemRelations, ImportParam importParam, ref List<string> errors)
+        internal static bool ImportCalendar(ImportedCalendarEvent calSentence, List<IEntityItem> itemRelations, ImportParam importParam, ref List<string> errors)
         {
             try
             {
                 if (calSentence == null)
                     return false;
-                if (string.IsNullOrEmpty(calSentence.GetSubject()) && string.IsNullOrEmpty(calSentence.GetBody()))
+                if (string.IsNullOrEmpty(calSentence.Subject) && string.IsNullOrEmpty(calSentence.Description))
                     return false;
 
                 if (calSentence.StartDate == DateTime.MinValue || calSentence.EndDate == DateTime.MinValue)
@@ -1611,7 +1612,7 @@ namespace PELDEBEX.Client.Import.Main
                         IsPELDEBEXMeeting = true,
                         StartTime = calSentence.StartDate.ToUniversalTime(),
                         EndTime = calSentence.EndDate.ToUniversalTime(),
-                        AllDay = calSentence.IsAllDayEvent()
+                        AllDay = calSentence.IsAllDayEvent
                     }
 
                 };
@@ -1620,7 +1621,7 @@ namespace PELDEBEX.Client.Import.Main
                     string sLabel = calSentence.Label;
                     newCal.Calendar.VisualLabelId = GetLabelIdFromName(sLabel);
                 }
-                newCal.Calendar.Subject = calSentence.GetSubject();
+                newCal.Calendar.Subject = calSentence.Subject;
                 newCal.Calendar.VisualStatusId = 0;
                 newCal.Calendar.Location = calSentence.Location;
                 newCal.Calendar.CreatedBy = Global.LoginUserId;
@@ -1631,7 +1632,7 @@ namespace PELDEBEX.Client.Import.Main
                 newCal.Calendar.UID = string.Empty;
                 newCal.Recurrence = null;
                 newCal.Calendar.RecurrenceType = PELDEBEX.ServerCluster.Calendar.RecurrenceType.None;
-                newCal.BodyText = HtmlUtils.GetInnerText(calSentence.GetBody());
+                newCal.BodyText = HtmlUtils.GetInnerText(calSentence.Description);
 
                 if (newCal.BodyText != null)
                     newCal.TempLoc = MhtUtils.ConvertHtmlBodyToMhtFile(newCal.BodyText, Global.TempPath);
@@ -1667,7 +1668,7 @@ namespace PELDEBEX.Client.Import.Main
         }
 
 
-        private static void ReportCalImportError(IList<string> errors, CalendarSentence calSentence, Exception exception)
+        private static void ReportCalImportError(IList<string> errors, ImportedCalendarEvent calSentence, Exception exception)
         {
             string error = calSentence.ReportError();
             HandleImportError(errors, error, exception);

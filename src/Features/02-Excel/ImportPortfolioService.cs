@@ -265,3 +265,10 @@ public class ImportPortfolioService
         return result;
     }
 }
+
+/// <summary>
+/// What the portfolio import counts in its progress text
+/// </summary>
+internal static class PELDEBEX_NEW
+{
+}

@@ -14,7 +14,7 @@ using PELDEBEX.Client.Contact.Interface;
 
 namespace PELDEBEX.Client.Import.Main
 {
-    internal class ImportCalendar : BaseImportedEntity
+    internal class ImportedCalendarEvent : BaseImportedEntity
     {
         private string m_company;
         private string m_contact;
@@ -84,7 +84,7 @@ namespace PELDEBEX.Client.Import.Main
             set { m_messageID = value; }
         }
 
-        public ImportCalendar()
+        public ImportedCalendarEvent()
         {
             Company = String.Empty;
             Contact = String.Empty;

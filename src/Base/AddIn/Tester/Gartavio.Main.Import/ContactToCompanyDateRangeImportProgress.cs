@@ -110,7 +110,7 @@ namespace PELDEBEX.Client.Import.Main
 
             string newErrorMessage;
             string newErrorMessageSummary;
-            if (value.MessageType != MessageType.Information)
+            if (value.MessageType != MessageType.Info)
             {
                 newErrorMessage = this.ErrorMessage + Environment.NewLine + message;
                 newErrorMessageSummary =

@@ -230,7 +230,7 @@ namespace PELDEBEX.Client.Import.Main
 
         #region private method
 
-        internal PELDEBEX.ServerCluster.Property.EmailAddress[] GetEmailAdressList()
+        internal PELDEBEX.ServerCluster.Property.EmailAddress[] GetEmailAddresses()
         {
             if(EmailAddresses == null || EmailAddresses.Count == 0)
                 return new ServerCluster.Property.EmailAddress[0];
@@ -240,7 +240,7 @@ namespace PELDEBEX.Client.Import.Main
             int index = 1;
             foreach (ImportEmailAddress rAddress in EmailAddresses)
             {
-                if (string.IsNullOrEmpty(rAddress.EmailAddress) || !Utils.Common.RegEx.IsValidEmailAddress(rAddress.EmailAddress))
+                if (string.IsNullOrEmpty(rAddress.EmailAddress) || !PELDEBEX.Utils.Common.RegEx.IsValidEmailAddress(rAddress.EmailAddress))
                     continue;
 
                 string label = string.IsNullOrEmpty(rAddress.Label) ? "Work " + (index+=1) : rAddress.Label;
@@ -256,7 +256,7 @@ namespace PELDEBEX.Client.Import.Main
             return r.ToArray();
         }
 
-        internal PELDEBEX.ServerCluster.Property.PhoneNumber[] GetPhoneNumberList()
+        internal PELDEBEX.ServerCluster.Property.PhoneNumber[] GetPhoneNumbers()
         {
             if (PhoneNumbers == null || PhoneNumbers.Count == 0)
                 return new ServerCluster.Property.PhoneNumber[0];
@@ -300,7 +300,7 @@ namespace PELDEBEX.Client.Import.Main
             return r.ToArray();
         }
 
-        internal PELDEBEX.ServerCluster.Property.PostAddress[] GetPostAddressList()
+        internal PELDEBEX.ServerCluster.Property.PostAddress[] GetPostAddresses()
         {
             if (PostAddresses == null || PostAddresses.Count == 0)
                 return new ServerCluster.Property.PostAddress[0];

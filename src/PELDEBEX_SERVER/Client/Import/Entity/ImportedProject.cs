@@ -76,6 +76,11 @@ namespace PELDEBEX.Client.Import.Main
 
         public List<ImportCategory> Categories;
 
+        /// <summary>
+        /// Column names of the portfolio import
+        /// </summary>
+        public string TicketId, Email, Company;
+
         #endregion
 
         #region Constructor

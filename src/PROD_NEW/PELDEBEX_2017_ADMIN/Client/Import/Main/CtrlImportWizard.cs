@@ -337,10 +337,10 @@ namespace PELDEBEX.Client.Import.Main
                     p = typeof(ImportedCalendarEvent);
                 }
 
-                o.LoadValue(p, this.m_crtImportParam);
+                o.LoadImportParam(p, this.m_crtImportParam);
                 if (o.ShowDialog() == DialogResult.OK)
                 {
-                    this.m_crtImportParam = o.GetValue();
+                    this.m_crtImportParam = o.GetOptions();
                 }
             }
         }
@@ -853,7 +853,7 @@ namespace PELDEBEX.Client.Import.Main
             {
                 return LanguageService.GetString("OTHERS");
             }
-            else if (e.Name == "Addresses")
+            else if (e.Name == "PostAddresses")
             {
                 return LanguageService.GetString("OTHERS");
             }

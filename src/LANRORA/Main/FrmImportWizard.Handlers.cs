@@ -1,0 +1,10 @@
+namespace PELDEBEX.Client.Import.Main
+{
+    public sealed partial class FrmImportWizard
+    {
+        private void RegisterHandlers()
+        {
+            Load += (sender, e) => m_importCtrl.Size = ClientSize;
+        }
+    }
+}
