@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
-# Builds src/, stubs/ and the tests, then runs the tests under mono inside a virtual display.
+# Builds src/, stubs/, the start program and the tests, then runs the tests under mono inside a virtual display.
 # Ends with the line "N passed, N failed".
 set -o pipefail
 cd "$(dirname "$0")/.."
+dotnet build example/ImportHost/ImportHost.csproj -nologo -v q || exit 1
 dotnet build tests/Import.Tests/Import.Tests.csproj -nologo -v q || exit 1
 out=tests/Import.Tests/bin/Debug/net48
 log=$(mktemp)
