@@ -265,8 +265,8 @@ namespace PELDEBEX.Client.Import.Main
             // 
             // openFileDialog
             // 
-            this.openFileDialog.FileName = "*.xls";
-            this.openFileDialog.Filter = "Excel files (.xls, .xlsx)|*.xls;*.xlsx";
+            this.openFileDialog.FileName = "*.csv";
+            this.openFileDialog.Filter = "CSV files (*.csv)|*.csv";
             // 
             // labelControl1
             // 

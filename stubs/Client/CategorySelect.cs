@@ -16,6 +16,7 @@ namespace PELDEBEX.Client.Framework
     internal sealed class FrmCategorySelect : BaseForm
     {
         private readonly TreeView m_tree;
+        private TreeNode m_selected;
 
         public FrmCategorySelect()
         {
@@ -39,6 +40,8 @@ namespace PELDEBEX.Client.Framework
             AcceptButton = ok;
             CancelButton = cancel;
             m_tree.NodeMouseDoubleClick += (sender, e) => ok.PerformClick();
+            // Mono's TreeView forgets its selection once the dialog has closed: keep the last one picked.
+            m_tree.AfterSelect += (sender, e) => m_selected = e.Node;
         }
 
         public override void LoadOptions(LoadOptionsArgs args)
@@ -68,7 +71,7 @@ namespace PELDEBEX.Client.Framework
             }
             IEnumerable<TreeNode> picked = m_tree.CheckBoxes
                 ? All(m_tree.Nodes).Where(n => n.Checked)
-                : new[] { m_tree.SelectedNode }.Where(n => n != null);
+                : new[] { m_selected }.Where(n => n != null);
             return new ParameterEventArgs<IList<IEntityItem>>(picked.Select(n => (IEntityItem)n.Tag).ToList());
         }
 
