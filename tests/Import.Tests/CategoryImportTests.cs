@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using PELDEBEX.Client.Access.Proxy;
 using PELDEBEX.Client.Import.Main;
 using PELDEBEX.ServerCluster.Calendar;
@@ -73,6 +74,27 @@ namespace Import.Tests
             Assert.True(ok);
             Assert.Contains("9999", Assert.Single(messages));
             Assert.DoesNotContain(Store.Relations, r => r.RightType == EntityType.Project);
+        }
+
+        [Fact]
+        public void BothScreensRefuseAnEmptyPathAndAMissingFile()
+        {
+            foreach (var (screen, path, button) in new[] { (typeof(FrmImportCategory), "txtFilePath", "btnImport_Click"), (typeof(FrmImportPortfolio), "txtFile", "btnImport_Click") })
+            {
+                using (var form = (System.Windows.Forms.Form)Activator.CreateInstance(screen))
+                {
+                    var text = (System.Windows.Forms.Control)screen.GetField(path, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+                    MethodInfo click = screen.GetMethod(button, BindingFlags.Instance | BindingFlags.NonPublic);
+                    foreach (string file in new[] { " ", WriteFile("gone.csv", "") + ".missing" })
+                    {
+                        text.Text = file;
+                        click.Invoke(form, new object[] { form, EventArgs.Empty });
+                    }
+                }
+            }
+
+            Assert.Equal(new[] { "Please choose a file to import.", "The file does not exist." }, Messages.GetRange(0, 2));
+            Assert.Equal(Messages.GetRange(0, 2), Messages.GetRange(2, 2));
         }
 
         private (bool ok, List<string> messages) Run(params string[] lines)
