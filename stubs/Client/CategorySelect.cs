@@ -22,23 +22,8 @@ namespace PELDEBEX.Client.Framework
         {
             Name = "FrmCategorySelect";
             Text = PELDEBEX.Client.Config.EntityName.Category;
-            Size = new Size(340, 440);
-            StartPosition = FormStartPosition.CenterParent;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
             m_tree = new TreeView { Dock = DockStyle.Fill, HideSelection = false, Name = "treeCategories" };
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Top | AnchorStyles.Right, Name = "btnOk" };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Top | AnchorStyles.Right, Name = "btnCancel" };
-            var buttons = new Panel { Dock = DockStyle.Bottom, Height = 36 };
-            cancel.Location = new Point(buttons.Width - cancel.Width - 8, 6);
-            ok.Location = new Point(cancel.Left - ok.Width - 6, 6);
-            buttons.Controls.Add(ok);
-            buttons.Controls.Add(cancel);
-            Controls.Add(m_tree);
-            Controls.Add(buttons);
-            AcceptButton = ok;
-            CancelButton = cancel;
+            Button ok = PELDEBEX.Library.FormLibrary.TreeDialog.Build(this, m_tree, new Size(340, 440));
             m_tree.NodeMouseDoubleClick += (sender, e) => ok.PerformClick();
             // Mono's TreeView forgets its selection once the dialog has closed: keep the last one picked.
             m_tree.AfterSelect += (sender, e) => m_selected = e.Node;

@@ -40,23 +40,8 @@ namespace PELDEBEX.Library.FormLibrary
 
         public FrmTreeNodeChecker()
         {
-            Size = new Size(360, 440);
-            StartPosition = FormStartPosition.CenterParent;
-            MinimizeBox = false;
-            MaximizeBox = false;
-            ShowInTaskbar = false;
             m_tree = new TreeView { Dock = DockStyle.Fill, CheckBoxes = true, Name = "treeNodes" };
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right | AnchorStyles.Top, Name = "btnOk" };
-            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right | AnchorStyles.Top, Name = "btnCancel" };
-            var buttons = new Panel { Dock = DockStyle.Bottom, Height = 36 };
-            cancel.Location = new Point(buttons.Width - cancel.Width - 8, 6);
-            ok.Location = new Point(cancel.Left - ok.Width - 6, 6);
-            buttons.Controls.Add(ok);
-            buttons.Controls.Add(cancel);
-            Controls.Add(m_tree);
-            Controls.Add(buttons);
-            AcceptButton = ok;
-            CancelButton = cancel;
+            TreeDialog.Build(this, m_tree, new Size(360, 440));
         }
 
         public void Bind(IList<TreeNodeViewModel> nodes)
@@ -115,6 +100,31 @@ namespace PELDEBEX.Library.FormLibrary
             public string ParentId { get; }
 
             public bool IsSelect { get; set; }
+        }
+    }
+
+    // The layout of the stand-ins' tree dialogs: the tree fills the dialog above a row with OK and Cancel.
+    internal static class TreeDialog
+    {
+        internal static Button Build(Form form, TreeView tree, Size size)
+        {
+            form.Size = size;
+            form.StartPosition = FormStartPosition.CenterParent;
+            form.MinimizeBox = false;
+            form.MaximizeBox = false;
+            form.ShowInTaskbar = false;
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right | AnchorStyles.Top, Name = "btnOk" };
+            var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right | AnchorStyles.Top, Name = "btnCancel" };
+            var buttons = new Panel { Dock = DockStyle.Bottom, Height = 36 };
+            cancel.Location = new Point(buttons.Width - cancel.Width - 8, 6);
+            ok.Location = new Point(cancel.Left - ok.Width - 6, 6);
+            buttons.Controls.Add(ok);
+            buttons.Controls.Add(cancel);
+            form.Controls.Add(tree);
+            form.Controls.Add(buttons);
+            form.AcceptButton = ok;
+            form.CancelButton = cancel;
+            return ok;
         }
     }
 }

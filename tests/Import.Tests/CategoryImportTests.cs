@@ -107,7 +107,7 @@ namespace Import.Tests
                 ok = success;
                 messages = results;
             };
-            service.ImportData(WriteFile(Guid.NewGuid().ToString("N") + ".csv", string.Join("\r\n", lines)), m_default);
+            service.ImportData(CsvFile(lines), m_default);
             Assert.True(ok.HasValue, "the import did not report its end");
             return (ok.Value, messages);
         }

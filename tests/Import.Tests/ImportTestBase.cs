@@ -62,9 +62,14 @@ namespace Import.Tests
             return path;
         }
 
+        protected string CsvFile(params string[] lines)
+        {
+            return WriteFile(Guid.NewGuid().ToString("N") + ".csv", string.Join("\r\n", lines));
+        }
+
         protected DataTable ReadCsv(params string[] lines)
         {
-            return CSVReaderUtils.GetData(WriteFile(Guid.NewGuid().ToString("N") + ".csv", string.Join("\r\n", lines)));
+            return CSVReaderUtils.GetData(CsvFile(lines));
         }
 
         /// <summary>

@@ -117,7 +117,7 @@ namespace Import.Tests
                 ok = success;
                 messages = results;
             };
-            service.ImportData(WriteFile(Guid.NewGuid().ToString("N") + ".csv", string.Join("\r\n", lines)));
+            service.ImportData(CsvFile(lines));
             Assert.True(ok.HasValue, "the import did not report its end");
             return (ok.Value, messages);
         }
