@@ -1,10 +1,14 @@
 // Stand-in for the Excel COM interop (Microsoft.Office.Interop.Excel; Excel is absent): Application, Workbooks,
 // Workbook, Worksheets, Worksheet and Range that read the workbook file with ExcelDataReader and give a sheet's used
 // range as Excel's Value2 does (1-based object[,], numbers and dates as double, empty cells as null).
+// The workbook is a COM object, as Excel's is, because ExcelReader hands it to Marshal.ReleaseComObject, which refuses
+// any other object: Open wraps one native IUnknown (QueryInterface answers itself, AddRef and Release count nothing)
+// in a Workbook through Marshal.GetTypedObjectForIUnknown. That runs no constructor, so Open hands the sheets in after.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Runtime.InteropServices;
 using ExcelDataReader;
 
 namespace Microsoft.Office.Interop.Excel
@@ -49,21 +53,54 @@ namespace Microsoft.Office.Interop.Excel
                 while (reader.NextResult());
             }
 
-            return new Workbook(sheets);
+            var workbook = (Workbook)Marshal.GetTypedObjectForIUnknown(Unknown, typeof(Workbook));
+            workbook.Load(sheets);
+            return workbook;
+        }
+
+        private delegate int QueryInterfaceMethod(IntPtr self, ref Guid iid, out IntPtr result);
+
+        private delegate int CountMethod(IntPtr self);
+
+        private static readonly QueryInterfaceMethod QueryInterface = (IntPtr self, ref Guid iid, out IntPtr result) =>
+        {
+            result = self;
+            return 0;
+        };
+
+        private static readonly CountMethod Count = self => 1;
+
+        private static readonly IntPtr Unknown = CreateUnknown();
+
+        // The object's first word points at its vtable: QueryInterface, AddRef, Release.
+        private static IntPtr CreateUnknown()
+        {
+            var vtable = Marshal.AllocHGlobal(3 * IntPtr.Size);
+            Marshal.WriteIntPtr(vtable, Marshal.GetFunctionPointerForDelegate(QueryInterface));
+            Marshal.WriteIntPtr(vtable, IntPtr.Size, Marshal.GetFunctionPointerForDelegate(Count));
+            Marshal.WriteIntPtr(vtable, 2 * IntPtr.Size, Marshal.GetFunctionPointerForDelegate(Count));
+            var unknown = Marshal.AllocHGlobal(IntPtr.Size);
+            Marshal.WriteIntPtr(unknown, vtable);
+            return unknown;
         }
     }
 
-    public class Workbook
+    [ComImport, Guid("6a9d1c1e-3f4b-4c2a-9e57-2b8f0d4c7a15")]
+    public class ComObject
     {
-        private readonly List<Worksheet> _sheets;
+    }
 
-        internal Workbook(List<Worksheet> sheets)
+    public class Workbook : ComObject
+    {
+        private List<Worksheet> _sheets;
+
+        internal void Load(List<Worksheet> sheets)
         {
             _sheets = sheets;
             Worksheets = new Sheets(sheets);
         }
 
-        public Sheets Worksheets { get; }
+        public Sheets Worksheets { get; private set; }
 
         // The file was read and closed in Open; closing the workbook drops its sheets. Nothing is ever saved.
         public void Close(object saveChanges, object filename, object routeWorkbook)

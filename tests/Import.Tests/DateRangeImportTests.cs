@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -81,6 +82,23 @@ namespace Import.Tests
             var open = Store.DateRanges.Single(d => d.ContactId == anna && d.CompanyId == old);
             Assert.Equal((new DateTime(2021, 2, 1), (DateTime?)null), (open.StartDate.Value, open.EndDate));
             Assert.Equal("Ben", Store.DateRanges.Single(d => d.ContactId == ben).ContactFirstName);
+        }
+
+        [Fact]
+        public async Task ExcelFileIsReadThroughTheExcelReaderAndImported()
+        {
+            Guid anna = Contact("anna@example.org");
+            Guid ben = Contact("ben@example.org");
+
+            await Import(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "research.xlsx"));
+
+            Assert.Equal("", m_progress.ErrorMessage);
+            Guid company = Store.Companies.Single(c => c.Company.CompanyName == "New Corp").Company.Id;
+            Assert.True(Related(company, anna) && Related(company, ben));
+            var lead = Store.DateRanges.Single(d => d.ContactId == anna);
+            Assert.Equal((new DateTime(2020, 1, 1), new DateTime(2020, 12, 31), "Lead"), (lead.StartDate.Value, lead.EndDate.Value, lead.Comment));
+            var advisor = Store.DateRanges.Single(d => d.ContactId == ben);
+            Assert.Equal((new DateTime(2019, 5, 1), (DateTime?)null, "Advisor"), (advisor.StartDate.Value, advisor.EndDate, advisor.Comment));
         }
 
         [Fact]
