@@ -3,11 +3,14 @@
 // range as Excel's Value2 does (1-based object[,], numbers and dates as double, empty cells as null).
 // The workbook is a COM object, as Excel's is, because ExcelReader hands it to Marshal.ReleaseComObject, which refuses
 // any other object: Open wraps one native IUnknown (QueryInterface answers itself, AddRef and Release count nothing)
-// in a Workbook through Marshal.GetTypedObjectForIUnknown. That runs no constructor, so Open hands the sheets in after.
+// in a Workbook through Marshal.GetTypedObjectForIUnknown. That runs no constructor, so Open hands the sheets in after,
+// and they are kept beside the workbook in a table keyed by it: mono runs Workbook's methods on the plain
+// System.__ComObject behind it, which has no room for fields, so Workbook has none (an auto-property is one too).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using ExcelDataReader;
 
@@ -92,20 +95,23 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Workbook : ComObject
     {
-        private List<Worksheet> _sheets;
+        private static readonly ConditionalWeakTable<Workbook, List<Worksheet>> SheetsOf =
+            new ConditionalWeakTable<Workbook, List<Worksheet>>();
 
         internal void Load(List<Worksheet> sheets)
         {
-            _sheets = sheets;
-            Worksheets = new Sheets(sheets);
+            SheetsOf.Add(this, sheets);
         }
 
-        public Sheets Worksheets { get; private set; }
+        public Sheets Worksheets
+        {
+            get { return new Sheets(SheetsOf.GetOrCreateValue(this)); }
+        }
 
         // The file was read and closed in Open; closing the workbook drops its sheets. Nothing is ever saved.
         public void Close(object saveChanges, object filename, object routeWorkbook)
         {
-            _sheets.Clear();
+            SheetsOf.Remove(this);
         }
     }
 
