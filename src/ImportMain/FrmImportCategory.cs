@@ -148,7 +148,8 @@ namespace PELDEBEX.Client.Import.Main
             importService.OnDone += DoneInvoker;
             try
             {
-                await System.Threading.Tasks.Task.Factory.StartNew(() => { ImportAction(); });
+                string filePath = txtFilePath.Text;
+                await System.Threading.Tasks.Task.Factory.StartNew(() => { ImportAction(filePath); });
             }
             catch (Exception ex)
             {
@@ -343,9 +344,9 @@ namespace PELDEBEX.Client.Import.Main
 
         #endregion
 
-        private void ImportAction()
+        private void ImportAction(string filePath)
         {
-            importService.ImportData(txtFilePath.Text, uiCategoryId, progressBarControl1);
+            importService.ImportData(filePath, uiCategoryId, progressBarControl1);
         }
     }
 }

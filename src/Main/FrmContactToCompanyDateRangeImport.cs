@@ -100,8 +100,10 @@ namespace PELDEBEX.Client.Import.Main
 
             if (_importTask != null && _importTask.Status == TaskStatus.Running)
             {
-                Task.WaitAll(new Task[] { _importTask }, TimeSpan.FromSeconds(5));
-                _importTask.Wait();
+                // The import reports to this form's thread: close once it has stopped instead of blocking that thread
+                e.Cancel = true;
+                _importTask.ContinueWith(t => BeginInvoke(new Action(Close)));
+                return;
             }
 
             _cancellationTokenSource.Dispose();
@@ -110,9 +112,9 @@ namespace PELDEBEX.Client.Import.Main
 
         private void BtnChooseFile_Click(object sender, EventArgs e)
         {
-            OpenFileDialog oFile = new OpenFileDialog();
+            using OpenFileDialog oFile = new OpenFileDialog();
             oFile.Multiselect = false;
-            oFile.Filter = "Alle(*.xls,*.csv)|*.xls;*.csv|XLS(*.xls)|*.xls|CSV(*.csv)|*.csv";
+            oFile.Filter = "Alle(*.xls,*.xlsx,*.csv)|*.xls;*.xlsx;*.csv|XLS(*.xls,*.xlsx)|*.xls;*.xlsx|CSV(*.csv)|*.csv";
 
             if (oFile.ShowDialog() == DialogResult.OK)
             {
@@ -132,10 +134,12 @@ namespace PELDEBEX.Client.Import.Main
             if (!File.Exists(txtFilename.Text))
             {
                 MessageBox.Show("Bitte wählen Sie ein gültiges Excel- oder CSV-Dateiformat aus!");
+                btnImport.Enabled = true;
                 return;
             }
 
-            _importTask = Task.Factory.StartNew<Task>(Import);
+            string fileName = txtFilename.Text;
+            _importTask = Task.Factory.StartNew(() => Import(fileName).Wait());
             await _importTask;
 
             btnImport.Enabled = true;
@@ -148,13 +152,17 @@ namespace PELDEBEX.Client.Import.Main
             _progress.Init();
         }
 
-        private async Task Import()
+        private async Task Import(string fileName)
         {
             try
             {
-                var dataTable = _fileDataService.GetDataFromFile(txtFilename.Text);
+                var dataTable = _fileDataService.GetDataFromFile(fileName);
 
                 await _excelImportService.Import(dataTable, _progress, _cancellationTokenSource.Token);
+                if (_progress.LastImportProgress?.ImportResult == ImportResult.Cancel)
+                    throw new OperationCanceledException();
+                if (_progress.LastImportProgress?.ImportResult == ImportResult.Error)
+                    throw new Exception(_progress.LastImportProgress.Message);
 
                 Invoke(new Action(() =>
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -121,6 +122,34 @@ namespace Import.Tests
             Assert.All(errors, e => Assert.Contains(e, m_progress.Message));
             Assert.Equal(ImportResult.Success, m_progress.LastImportProgress.ImportResult);
             Assert.Equal(new DateTime(2020, 3, 1), Store.DateRanges.Single(d => d.ContactId == anna).StartDate);
+        }
+
+        [Fact]
+        public async Task ProgressReachesListenersInOrderBeforeTheImportEnds()
+        {
+            Contact("anna@example.org");
+            var seen = new List<ImportProgressChangedEventArgs>();
+            m_progress.ProgressChanged += (sender, e) =>
+            {
+                // a listener still busy with the first report, as a screen waiting for its UI thread
+                if (seen.Count == 0)
+                {
+                    Thread.Sleep(200);
+                }
+                lock (seen)
+                {
+                    seen.Add(e);
+                }
+            };
+
+            await Import(Csv("Anna,Alt,anna@example.org,New Corp,2020-01-01,,,,,,,,,,,,Research"));
+
+            lock (seen)
+            {
+                Assert.NotEmpty(seen);
+                Assert.Same(m_progress.LastImportProgress, seen.Last().ImportProgress);
+                Assert.All(seen.Skip(1).Zip(seen, (later, earlier) => later.Message.StartsWith(earlier.Message)), Assert.True);
+            }
         }
 
         [Fact]

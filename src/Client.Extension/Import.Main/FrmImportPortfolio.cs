@@ -147,11 +147,12 @@ public class FrmImportPortfolio : BaseForm
 		_Service = new ImportPortfolioService();
 		_Service.OnDone += DoneHandler;
 		memoMsg.Text = "";
+		string filePath = txtFile.Text;
 		try
 		{
 			await Task.Factory.StartNew(delegate
 			{
-				_Service.ImportData(txtFile.Text, ctrlProBar);
+				_Service.ImportData(filePath, ctrlProBar);
 			});
 		}
 		catch (Exception exception)

@@ -99,7 +99,7 @@ public partial class ExcelReader : AsyncWorker<string, DataTable>
                     for (var j = lowerBoundColumn; j <= upperBoundColumn; j++)
                     {
                         var columnName = Convert.ToString(valueArray[lowerBoundRow, j]);
-                        if (_dataTable.Columns.Contains(columnName))
+                        if (_dataTable.Columns.IndexOf(columnName) == dataRow.Count)
                         {
                             dataRow.Add(valueArray[i, j]);
                         }

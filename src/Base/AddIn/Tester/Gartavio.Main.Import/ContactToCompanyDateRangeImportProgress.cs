@@ -1,7 +1,5 @@
 using System;
 
-using System.Threading.Tasks;
-
 namespace PELDEBEX.Client.Import.Main
 {
     public class ContactToCompanyDateRangeImportProgress : IProgress<ImportProgress>
@@ -141,7 +139,7 @@ namespace PELDEBEX.Client.Import.Main
                 ErrorMessageSummary = ErrorMessageSummary,
             };
 
-            Task.Factory.StartNew(() => { ProgressChanged?.Invoke(this, eventArg); });
+            ProgressChanged?.Invoke(this, eventArg);
         }
 
         string ReportBuiltMessage(ImportProgress importProgress)
