@@ -5,6 +5,7 @@ using DevExpress.XtraEditors;
 using PELDEBEX.Client.Import.Main;
 using PELDEBEX.ServerCluster.Calendar;
 using PELDEBEX.ServerCluster.Client;
+using PELDEBEX.ServerCluster.MetaData;
 using PELDEBEX.ServerCluster.Object;
 using Xunit;
 
@@ -96,6 +97,22 @@ namespace Import.Tests
             Assert.Equal(1500.50m, relaunch.Extension.Extensions["cf_budget"]);
             var keyAccounts = Store.Categories.Single(c => c.Name == "Key accounts").Id;
             Assert.True(Related(EntityType.Category, keyAccounts, EntityType.Project, relaunch.Project.Id));
+        }
+
+        [Fact]
+        public void ProjectCustomFieldsKeepTheTypeOfTheirField()
+        {
+            Store.ProjectMetas.Add(new ProjectMeta { Name = "cf_kickoff", Description = "Kick-off", DataType = DataType.DateTime });
+            Store.ProjectMetas.Add(new ProjectMeta { Name = "cf_signed", Description = "Signed", DataType = DataType.Date });
+            Store.ProjectMetas.Add(new ProjectMeta { Name = "cf_rate", Description = "Rate", DataType = DataType.Decimal });
+
+            Assert.Empty(Import<ImportedProject>(ReadCsv("Name,Kickoff,Signed,Rate", "Relaunch,2026-01-10 14:30,2026-02-01 09:15,0.1234567891"),
+                new ImportParam(), ("Name", "Name"), ("cf_kickoff", "Kickoff"), ("cf_signed", "Signed"), ("cf_rate", "Rate")));
+
+            var values = Project("Relaunch").Extension.Extensions;
+            Assert.Equal(new DateTime(2026, 1, 10, 14, 30, 0).ToUniversalTime(), values["cf_kickoff"]);
+            Assert.Equal(new DateTime(2026, 2, 1, 9, 15, 0).ToUniversalTime().Date, values["cf_signed"]);
+            Assert.Equal(0.1234567891m, values["cf_rate"]);
         }
 
         [Fact]

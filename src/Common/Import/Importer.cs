@@ -201,7 +201,7 @@ namespace PELDEBEX.Client.Import.Main
                 }
             }
 
-            if (insertOption == InsertOption.Both)
+            if (insertOption == InsertOption.Both && retVal != Guid.Empty)
             {
                 InsertRelations(retVal, companyIds);
             }
@@ -1338,8 +1338,8 @@ namespace PELDEBEX.Client.Import.Main
                                 if (newValue != SqlTypes.SqlDateTime.MinValue.Value)
                                 {
                                     project.Extension.Extensions[metaDataField.Key.ColumnName] = metaFieldValue;
-                                    continue;
                                 }
+                                continue;
                             }
                             project.Extension.Extensions[metaDataField.Key.ColumnName] = metaFieldValue;
                         }
@@ -1476,6 +1476,7 @@ namespace PELDEBEX.Client.Import.Main
                         }
 
                         Client.Access.Proxy.ServerProvider.Server.TaskDB.Save(task);
+                        retVal = SearchTaskSubject(Client.Access.Proxy.ServerProvider.Server.TaskDB.LoadAllListView(EntityListViewScope.Public).Data, subject);
                     }
                 }
             }

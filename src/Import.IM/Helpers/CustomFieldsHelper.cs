@@ -118,9 +118,9 @@ namespace PELDEBEX.Client.Import.Main
                     case DataType.EntityRef:
                         return new Guid((string)DataHelper.Convert(typeof(string), data));
                     case DataType.Date:
-                        return DataHelper.Convert(typeof(DateTime), data);
-                    case DataType.DateTime:
                         return ((DateTime)DataHelper.Convert(typeof(DateTime), data)).Date;
+                    case DataType.DateTime:
+                        return DataHelper.Convert(typeof(DateTime), data);
                     case DataType.Procentage:
                         return null;
                     case DataType.SignedSmallInt:
@@ -134,7 +134,7 @@ namespace PELDEBEX.Client.Import.Main
                     case DataType.Floating:
                         return DataHelper.Convert(typeof(double), data);
                     case DataType.Decimal:
-                        return DataHelper.Convert(typeof(float), data);
+                        return DataHelper.Convert(typeof(decimal), data);
                     case DataType.Bool:
                     case DataType.BoolWithNull:
                         return DataHelper.Convert(typeof(bool), data);

@@ -243,7 +243,7 @@ namespace PELDEBEX.Client.Import.Main
                 if (string.IsNullOrEmpty(rAddress.EmailAddress) || !PELDEBEX.Utils.Common.RegEx.IsValidEmailAddress(rAddress.EmailAddress))
                     continue;
 
-                string label = string.IsNullOrEmpty(rAddress.Label) ? "Work " + (index+=1) : rAddress.Label;
+                string label = string.IsNullOrEmpty(rAddress.Label) ? "Work " + index : rAddress.Label;
                 r.Add(new PELDEBEX.ServerCluster.Property.EmailAddress()
                 {
                     Email = rAddress.EmailAddress,
