@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
@@ -113,6 +114,22 @@ namespace Import.Tests
 
             Assert.True(success);
             return errors;
+        }
+
+        /// <summary>
+        /// A control's private field, as the designer declares it
+        /// </summary>
+        protected static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        /// <summary>
+        /// A private method of the owner's type, as its event handlers and workers call it
+        /// </summary>
+        protected static void Call(object owner, string name, params object[] args)
+        {
+            owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, args);
         }
 
         public void Dispose()

@@ -147,10 +147,5 @@ namespace Import.Tests
             Assert.Equal(new[] { PELDEBEX.Client.Language.LanguageService.GetString("NOT_ENTITLED", PELDEBEX.Client.Config.EntityName.Project) }, Messages);
             Assert.Empty(Store.Projects);
         }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-        }
     }
 }

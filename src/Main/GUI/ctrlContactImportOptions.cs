@@ -248,7 +248,7 @@ namespace PELDEBEX.Client.Import.Main.GUI
 
             if (m_importParam != null)
             {
-                LoadOptions(m_importParam);
+                LoadOptions(GetOptions());
             }
         }
 

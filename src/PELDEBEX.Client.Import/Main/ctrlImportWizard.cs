@@ -749,7 +749,7 @@ namespace PELDEBEX.Client.Import.Main
         {
             Property[] props = this.Importer.GetProperties();
 
-            MappingHelper.Load(filename, props);
+            props = MappingHelper.Load(filename, props);
 
             if (props == null)
                 Library.FormLibrary.PELDEBEXMessageBox.Show(
@@ -1031,6 +1031,9 @@ namespace PELDEBEX.Client.Import.Main
 			{
 				m_logger.Error("Error in m_cmdImport_Click: ", ex);
 				PELDEBEXMessageBox.Show("Import has encountered an error.", "Import", MessageBoxButtons.OK);
+				m_progressBar.Visible = false;
+				m_cmdImport.Enabled = true;
+				m_cmdAdvancedOptions.Enabled = true;
 			}
 		}
 
@@ -1172,7 +1175,13 @@ namespace PELDEBEX.Client.Import.Main
 
 		void m_cmbImportType_SelectedIndexChanged(object sender, EventArgs e)
 		{
+			m_frmPicker?.Dispose();
 			m_frmPicker = null;
+
+			// the loaded data and its mapping belong to the type it was loaded for
+			enableControls(m_grpMappings, false);
+			enableControls(m_grpImportOptions, false);
+			enableControls(m_grpImport, false);
 		}
 
 		void m_cmdBrowse_Click(object sender, EventArgs e)

@@ -72,7 +72,7 @@ namespace PELDEBEX.Client.Import.Main
       return MappedProperty.Equals(other.MappedProperty) &&
               this.ColumnName == other.ColumnName &&
               this.MappedValue == other.MappedValue &&
-              this.InnerMappings.Length == other.InnerMappings.Length;
+              this.InnerMappings.SequenceEqual(other.InnerMappings);
     }
 
     public override bool Equals(object obj)
@@ -162,22 +162,22 @@ namespace PELDEBEX.Client.Import.Main
       }
     }
 
-    public static void Load(string name, Property[] properties)
+    public static Property[] Load(string name, Property[] properties)
     {
       if (!File.Exists(name))
       {
-        return;
+        return null;
       }
 
       try
       {
         XmlSerializer serializer = new XmlSerializer(typeof(List<Mapping>));
-        TextReader reader = new StreamReader(name);
+        using TextReader reader = new StreamReader(name);
         List<Mapping> loadList = (List<Mapping>)serializer.Deserialize(reader);
         reader.Close();
         if (loadList == null)
         {
-          return;
+          return null;
         }
 
         foreach (Mapping m in loadList)
@@ -227,7 +227,10 @@ namespace PELDEBEX.Client.Import.Main
       catch (Exception e)
       {
         logger.LogError(e, "Load");
+        return null;
       }
+
+      return properties;
     }
   }
 }

@@ -14,6 +14,7 @@ namespace PELDEBEX.Client.Import.Main.GUI
         public frmImportLog()
         {
             InitializeComponent();
+            SetEventHandlers();
             SetLanguageTexts();
         }
 
@@ -21,6 +22,7 @@ namespace PELDEBEX.Client.Import.Main.GUI
         {
             InitializeComponent();
             SetEventHandlers();
+            SetLanguageTexts();
             var errorString = string.Empty;
             if (errors != null)
             {

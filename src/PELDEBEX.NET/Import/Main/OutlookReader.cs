@@ -169,6 +169,7 @@ namespace PELDEBEX.Client.Import.Main
             catch (Exception ex)
             {
                 m_logger.LogError(ex, string.Format("OutlookReader: Can not parse Outlook"));
+                source = null;
             }
 
             return source;

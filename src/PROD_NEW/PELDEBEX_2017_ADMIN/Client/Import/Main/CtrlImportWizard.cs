@@ -107,6 +107,7 @@ namespace PELDEBEX.Client.Import.Main
         private void RegisterEvents()
         {
             this.m_btnOpen.Click += new EventHandler(this.m_btnOpen_Click);
+            this.m_cmbSrcType.SelectedIndexChanged += new EventHandler(this.m_cmbSrcType_SelectedIndexChanged);
             this.m_treSrc.MouseDown += new MouseEventHandler(this.m_treSrc_MouseDown);
             this.m_btnAdd.Click += new EventHandler(this.m_btnAdd_Click);
             this.m_btnClear.Click += new EventHandler(this.m_btnClear_Click);
@@ -130,6 +131,12 @@ namespace PELDEBEX.Client.Import.Main
             this.m_lnkHelpSource.Click += new EventHandler(this.m_lnkHelp_Click);
             this.m_lnkHelpStart.Click += new EventHandler(this.m_lnkHelp_Click);
             LanguageService.LanguageChanged += new LanguageChangedDlg(this.OnLanguageChanged);
+        }
+
+        private void m_cmbSrcType_SelectedIndexChanged(object e, EventArgs m)
+        {
+            // the opened source and its mapping belong to the type it was opened for
+            this.DisableGroupPanels();
         }
 
         private void m_treDest_CellValueChanged(object e, CellValueChangedEventArgs m)
@@ -203,7 +210,7 @@ namespace PELDEBEX.Client.Import.Main
         private ISet<TreeListNode> PreloadProperty(string e)
         {
             Property[] f = this.Importer.GetProperties();
-            MappingHelper.Load(e, f);
+            f = MappingHelper.Load(e, f);
             if (f == null)
             {
                 PELDEBEXMessageBox.Show(LanguageService.GetString("MAPPING_NOT_COMPATIBLE"), LanguageService.GetString("MAPPING"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -495,6 +502,9 @@ namespace PELDEBEX.Client.Import.Main
             {
                 Log.LogError(ex, "Import Failed");
                 PELDEBEXMessageBox.Show(LanguageService.GetString("EXC_IMPORT_NO_LOG"), LanguageService.GetString("CONTACT_LOG"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                this.m_prgImport.Visible = false;
+                this.m_btnImport.Enabled = true;
+                this.m_btnOptions.Enabled = true;
             }
         }
 
@@ -571,7 +581,7 @@ namespace PELDEBEX.Client.Import.Main
                 return;
             }
 
-            string _oldColumn = _destNode[this.clmDest].ToString();
+            string _oldColumn = _prop.MappedColumn;
             if (!string.IsNullOrEmpty(_oldColumn))
             {
                 this.m_hashDest.Remove(_oldColumn);
@@ -611,7 +621,7 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private void m_btnOpen_Click(object e, EventArgs m)
+        private async void m_btnOpen_Click(object e, EventArgs m)
         {
             this.importFromOutlookSucceeded = false;
             if (this.m_cmbSrcType.SelectedIndex == 1 && !Global.Global.IsEnabled(ClientFeatureType.ProjectInterface))
@@ -642,9 +652,17 @@ namespace PELDEBEX.Client.Import.Main
                     return;
                 }
 
-                var loadOutlookFoldersTask = Task.Run(LoadOutlookFolder);
-                loadOutlookFoldersTask.GetAwaiter().GetResult();
-                var _outlookFolders = loadOutlookFoldersTask.Result;
+                IEnumerable<PELDEBEX.Client.Outlook.Model.OutlookFolder> _outlookFolders;
+                try
+                {
+                    _outlookFolders = await LoadOutlookFolder();
+                }
+                catch (Exception ex)
+                {
+                    Log.LogError(ex, "Loading the Outlook folders failed");
+                    PELDEBEXMessageBox.Show(LanguageService.GetString("CANN_READ_FILE"), LanguageService.GetString("INFOS"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    return;
+                }
 
                 using (FrmTreeNodeChecker _frmChecker = new FrmTreeNodeChecker())
                 {
