@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using DevExpress.XtraEditors;
 using PELDEBEX.Client.Import.Main;
 using PELDEBEX.ServerCluster.Calendar;
@@ -140,8 +139,7 @@ namespace Import.Tests
                 Field<ComboBoxEdit>(wizard, "m_cmbSrcType").SelectedIndex = 1;
                 Field<RadioGroup>(wizard, "m_cmbDataSrc").SelectedIndex = 0;
 
-                typeof(CtrlImportWizard).GetMethod("m_btnOpen_Click", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(wizard, new object[] { wizard, EventArgs.Empty });
+                Call(wizard, "m_btnOpen_Click", wizard, EventArgs.Empty);
             }
 
             Assert.Equal(new[] { PELDEBEX.Client.Language.LanguageService.GetString("NOT_ENTITLED", PELDEBEX.Client.Config.EntityName.Project) }, Messages);
