@@ -81,7 +81,7 @@ public class FrmImportPortfolio : BaseForm
 
 	private void OnBrowseFile(object sender, EventArgs e)
 	{
-		OpenFileDlg.Title = LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(4164));
+		OpenFileDlg.Title = LanguageService.GetString(StringTable.Get(4164));
 		if (OpenFileDlg.ShowDialog(this) == DialogResult.OK)
 		{
 			txtFile.Text = OpenFileDlg.FileName;
@@ -112,13 +112,13 @@ public class FrmImportPortfolio : BaseForm
 			{
 				stringBuilder.AppendLine(result);
 			}
-			PELDEBEXMessageBox.Show(stringBuilder.ToString(), LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(2356)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			PELDEBEXMessageBox.Show(stringBuilder.ToString(), LanguageService.GetString(StringTable.Get(2356)), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return;
 		}
 		if (results.Count > 0)
 		{
 			StringBuilder stringBuilder2 = new StringBuilder();
-			stringBuilder2.AppendLine(LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(12426)));
+			stringBuilder2.AppendLine(LanguageService.GetString(StringTable.Get(12426)));
 			foreach (string result2 in results)
 			{
 				stringBuilder2.AppendLine(result2);
@@ -127,7 +127,7 @@ public class FrmImportPortfolio : BaseForm
 		}
 		else
 		{
-			memoMsg.Text = LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(4606));
+			memoMsg.Text = LanguageService.GetString(StringTable.Get(4606));
 		}
 	}
 
@@ -135,12 +135,12 @@ public class FrmImportPortfolio : BaseForm
 	{
 		if (string.IsNullOrWhiteSpace(txtFile.Text))
 		{
-			PELDEBEXMessageBox.Show(LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(21744)), LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(2356)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			PELDEBEXMessageBox.Show(LanguageService.GetString(StringTable.Get(21744)), LanguageService.GetString(StringTable.Get(2356)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			return;
 		}
 		if (!File.Exists(txtFile.Text))
 		{
-			PELDEBEXMessageBox.Show(LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(21838)), LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(2356)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			PELDEBEXMessageBox.Show(LanguageService.GetString(StringTable.Get(21838)), LanguageService.GetString(StringTable.Get(2356)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			return;
 		}
 		btnImpt.Enabled = false;
@@ -157,8 +157,8 @@ public class FrmImportPortfolio : BaseForm
 		}
 		catch (Exception exception)
 		{
-			s_logger.LogError(exception, NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(21932));
-			PELDEBEXMessageBox.Show(LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(2264)), LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(2356)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			s_logger.LogError(exception, StringTable.Get(21932));
+			PELDEBEXMessageBox.Show(LanguageService.GetString(StringTable.Get(2264)), LanguageService.GetString(StringTable.Get(2356)), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 		}
 		finally
 		{
@@ -193,34 +193,34 @@ public class FrmImportPortfolio : BaseForm
 		((ISupportInitialize)memoMsg.Properties).BeginInit();
 		SuspendLayout();
 		btnOpenFile.Location = new Point(304, 12);
-		btnOpenFile.Name = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(6728);
+		btnOpenFile.Name = StringTable.Get(6728);
 		btnOpenFile.Size = new Size(75, 23);
 		btnOpenFile.TabIndex = 6;
-		btnOpenFile.Text = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(6754);
+		btnOpenFile.Text = StringTable.Get(6754);
 		lblFile.Location = new Point(12, 19);
-		lblFile.Name = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(6496);
+		lblFile.Name = StringTable.Get(6496);
 		lblFile.Size = new Size(72, 13);
 		lblFile.TabIndex = 5;
-		lblFile.Text = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(12718);
-		ctrlProBar.EditValue = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(7964);
+		lblFile.Text = StringTable.Get(12718);
+		ctrlProBar.EditValue = StringTable.Get(7964);
 		ctrlProBar.Location = new Point(45, 53);
-		ctrlProBar.Name = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(8498);
+		ctrlProBar.Name = StringTable.Get(8498);
 		ctrlProBar.Properties.Step = 1;
 		ctrlProBar.Size = new Size(305, 18);
 		ctrlProBar.TabIndex = 10;
 		btnImpt.Location = new Point(136, 80);
-		btnImpt.Name = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(8528);
+		btnImpt.Name = StringTable.Get(8528);
 		btnImpt.Size = new Size(126, 23);
 		btnImpt.TabIndex = 9;
-		btnImpt.Text = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(98);
+		btnImpt.Text = StringTable.Get(98);
 		txtFile.Location = new Point(90, 16);
-		txtFile.Name = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(852);
+		txtFile.Name = StringTable.Get(852);
 		txtFile.Size = new Size(208, 20);
 		txtFile.TabIndex = 11;
-		OpenFileDlg.FileName = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(12754);
-		OpenFileDlg.Filter = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(12788);
+		OpenFileDlg.FileName = StringTable.Get(12754);
+		OpenFileDlg.Filter = StringTable.Get(12788);
 		memoMsg.Location = new Point(12, 121);
-		memoMsg.Name = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(998);
+		memoMsg.Name = StringTable.Get(998);
 		memoMsg.Size = new Size(371, 140);
 		memoMsg.TabIndex = 12;
 		AutoScaleDimensions = new SizeF(6f, 13f);
@@ -235,9 +235,9 @@ public class FrmImportPortfolio : BaseForm
 		FormBorderStyle = FormBorderStyle.FixedSingle;
 		MaximizeBox = false;
 		MinimizeBox = false;
-		Name = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13048);
+		Name = StringTable.Get(13048);
 		StartPosition = FormStartPosition.CenterScreen;
-		Text = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13012);
+		Text = StringTable.Get(13012);
 		((ISupportInitialize)ctrlProBar.Properties).EndInit();
 		((ISupportInitialize)txtFile.Properties).EndInit();
 		((ISupportInitialize)memoMsg.Properties).EndInit();

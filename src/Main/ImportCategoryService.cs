@@ -51,18 +51,18 @@ public class ImportCategoryService
             foreach (DataColumn column in dataTable.Columns)
             {
                 string columnName = column.ColumnName;
-                if (StringUtils.EqualsInvariant(columnName, NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13088)))
+                if (StringUtils.EqualsInvariant(columnName, StringTable.Get(13088)))
                 {
-                    dictionary[NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13088)] = column;
+                    dictionary[StringTable.Get(13088)] = column;
                 }
-                else if (StringUtils.EqualsInvariant(columnName, NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13120)))
+                else if (StringUtils.EqualsInvariant(columnName, StringTable.Get(13120)))
                 {
-                    dictionary[NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13120)] = column;
+                    dictionary[StringTable.Get(13120)] = column;
                 }
             }
             if (dictionary.Count != 2)
             {
-                list.Add(Language.LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13150)));
+                list.Add(Language.LanguageService.GetString(StringTable.Get(13150)));
                 OnDone?.Invoke(this, false, list);
                 return;
             }
@@ -72,23 +72,23 @@ public class ImportCategoryService
             {
                 if (progress != null)
                 {
-                    progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, num, count, Language.LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13266), new object[3]
+                    progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, num, count, Language.LanguageService.GetString(StringTable.Get(13266), new object[3]
                     {
-                        NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13342),
+                        StringTable.Get(13342),
                         num + 1,
                         count
                     })));
                 }
                 num++;
-                string text = (string)row[dictionary[NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13088)]];
-                string cetegoryName = (string)row[dictionary[NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13120)]];
+                string text = (string)row[dictionary[StringTable.Get(13088)]];
+                string cetegoryName = (string)row[dictionary[StringTable.Get(13120)]];
                 CategoryItem categoryItem = Access.Cache.Shared.CategoryDB.ReadAll().Where((CategoryItem e) => e.ParentId == parentCategoryId).FirstOrDefault((CategoryItem e) => StringUtils.EqualsInvariant(e.Name, cetegoryName));
                 Guid guid = ((categoryItem == null) ? Access.Cache.Shared.CategoryDB.Insert(this, GetCategory(cetegoryName, parentCategoryId)) : categoryItem.Id);
-                string text2 = NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13354) + text + NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13362);
+                string text2 = StringTable.Get(13354) + text + StringTable.Get(13362);
                 ProjectShort projectShort = ServerProvider.Server.ProjectDB.ProjectFromTicketId(text2);
                 if (projectShort == null)
                 {
-                    list.Add(Language.LanguageService.GetString(NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13368), text));
+                    list.Add(Language.LanguageService.GetString(StringTable.Get(13368), text));
                     continue;
                 }
                 Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, guid, EntityType.Project, projectShort.Id, EntityRelationType.Link));
@@ -106,12 +106,12 @@ public class ImportCategoryService
             OnDone?.Invoke(this, true, list);
             if (progress != null)
             {
-                progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, num, count, NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13462)));
+                progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, num, count, StringTable.Get(13462)));
             }
         }
         catch (Exception exception)
         {
-            s_logger.LogError(exception, NWO6SxagQotkSSKNTU.NrkVg3JjDZ68x8ypj3.Jscax5bsOP(13474));
+            s_logger.LogError(exception, StringTable.Get(13474));
             list.Add(exception.Message);
             OnDone?.Invoke(this, false, list);
         }

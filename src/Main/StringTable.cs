@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 
-namespace NWO6SxagQotkSSKNTU
+namespace PELDEBEX.Client.Import.Main
 {
     /// <summary>
     /// String table of the category and portfolio import: literals by their offset in the string heap
     /// </summary>
-    internal static class NrkVg3JjDZ68x8ypj3
+    internal static class StringTable
     {
         private static readonly Dictionary<int, string> s_strings = new Dictionary<int, string>
         {
@@ -43,7 +43,7 @@ namespace NWO6SxagQotkSSKNTU
             { 21932, "Import of portfolio failed" },
         };
 
-        internal static string Jscax5bsOP(int id)
+        internal static string Get(int id)
         {
             return s_strings[id];
         }
