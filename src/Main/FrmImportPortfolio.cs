@@ -117,13 +117,13 @@ public class FrmImportPortfolio : BaseForm
 		}
 		if (results.Count > 0)
 		{
-			StringBuilder stringBuilder2 = new StringBuilder();
-			stringBuilder2.AppendLine(LanguageService.GetString(StringTable.Get(12426)));
-			foreach (string result2 in results)
+			StringBuilder stringBuilder = new StringBuilder();
+			stringBuilder.AppendLine(LanguageService.GetString(StringTable.Get(12426)));
+			foreach (string result in results)
 			{
-				stringBuilder2.AppendLine(result2);
+				stringBuilder.AppendLine(result);
 			}
-			memoMsg.Text = stringBuilder2.ToString();
+			memoMsg.Text = stringBuilder.ToString();
 		}
 		else
 		{

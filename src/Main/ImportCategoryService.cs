@@ -44,8 +44,8 @@ public class ImportCategoryService
         {
             return;
         }
-        List<string> list = new List<string>();
-        Dictionary<string, DataColumn> dictionary = new Dictionary<string, DataColumn>();
+        List<string> errors = new List<string>();
+        Dictionary<string, DataColumn> columns = new Dictionary<string, DataColumn>();
         try
         {
             foreach (DataColumn column in dataTable.Columns)
@@ -53,81 +53,80 @@ public class ImportCategoryService
                 string columnName = column.ColumnName;
                 if (StringUtils.EqualsInvariant(columnName, StringTable.Get(13088)))
                 {
-                    dictionary[StringTable.Get(13088)] = column;
+                    columns[StringTable.Get(13088)] = column;
                 }
                 else if (StringUtils.EqualsInvariant(columnName, StringTable.Get(13120)))
                 {
-                    dictionary[StringTable.Get(13120)] = column;
+                    columns[StringTable.Get(13120)] = column;
                 }
             }
-            if (dictionary.Count != 2)
+            if (columns.Count != 2)
             {
-                list.Add(Language.LanguageService.GetString(StringTable.Get(13150)));
-                OnDone?.Invoke(this, false, list);
+                errors.Add(Language.LanguageService.GetString(StringTable.Get(13150)));
+                OnDone?.Invoke(this, false, errors);
                 return;
             }
             int count = dataTable.Rows.Count;
-            int num = 0;
+            int index = 0;
             foreach (DataRow row in dataTable.Rows)
             {
                 if (progress != null)
                 {
-                    progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, num, count, Language.LanguageService.GetString(StringTable.Get(13266), new object[3]
+                    progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, index, count, Language.LanguageService.GetString(StringTable.Get(13266), new object[3]
                     {
                         StringTable.Get(13342),
-                        num + 1,
+                        index + 1,
                         count
                     })));
                 }
-                num++;
-                string text = (string)row[dictionary[StringTable.Get(13088)]];
-                string cetegoryName = (string)row[dictionary[StringTable.Get(13120)]];
-                CategoryItem categoryItem = Access.Cache.Shared.CategoryDB.ReadAll().Where((CategoryItem e) => e.ParentId == parentCategoryId).FirstOrDefault((CategoryItem e) => StringUtils.EqualsInvariant(e.Name, cetegoryName));
-                Guid guid = ((categoryItem == null) ? Access.Cache.Shared.CategoryDB.Insert(this, GetCategory(cetegoryName, parentCategoryId)) : categoryItem.Id);
-                string text2 = StringTable.Get(13354) + text + StringTable.Get(13362);
-                ProjectShort projectShort = ServerProvider.Server.ProjectDB.ProjectFromTicketId(text2);
+                index++;
+                string projectNumber = (string)row[columns[StringTable.Get(13088)]];
+                string categoryName = (string)row[columns[StringTable.Get(13120)]];
+                CategoryItem categoryItem = Access.Cache.Shared.CategoryDB.ReadAll().Where((CategoryItem e) => e.ParentId == parentCategoryId).FirstOrDefault((CategoryItem e) => StringUtils.EqualsInvariant(e.Name, categoryName));
+                Guid categoryId = ((categoryItem == null) ? Access.Cache.Shared.CategoryDB.Insert(this, GetCategory(categoryName, parentCategoryId)) : categoryItem.Id);
+                string ticketId = StringTable.Get(13354) + projectNumber + StringTable.Get(13362);
+                ProjectShort projectShort = ServerProvider.Server.ProjectDB.ProjectFromTicketId(ticketId);
                 if (projectShort == null)
                 {
-                    list.Add(Language.LanguageService.GetString(StringTable.Get(13368), text));
+                    errors.Add(Language.LanguageService.GetString(StringTable.Get(13368), projectNumber));
                     continue;
                 }
-                Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, guid, EntityType.Project, projectShort.Id, EntityRelationType.Link));
-                foreach (Guid item in from e in ServerProvider.Server.EntityRelationDB.ListAllRelations(EntityType.Project, projectShort.Id, EntityType.Task, EntityRelationType.Child)
+                Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, categoryId, EntityType.Project, projectShort.Id, EntityRelationType.Link));
+                foreach (Guid taskId in from e in ServerProvider.Server.EntityRelationDB.ListAllRelations(EntityType.Project, projectShort.Id, EntityType.Task, EntityRelationType.Child)
                                       select e.RightId)
                 {
-                    Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, guid, EntityType.Task, item, EntityRelationType.Link));
+                    Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, categoryId, EntityType.Task, taskId, EntityRelationType.Link));
                 }
-                foreach (Guid item2 in from e in ServerProvider.Server.EntityRelationDB.ListAllRelations(EntityType.Project, projectShort.Id, EntityType.Contact, EntityRelationType.Child)
+                foreach (Guid contactId in from e in ServerProvider.Server.EntityRelationDB.ListAllRelations(EntityType.Project, projectShort.Id, EntityType.Contact, EntityRelationType.Child)
                                        select e.RightId)
                 {
-                    Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, guid, EntityType.Contact, item2, EntityRelationType.Link));
+                    Access.Cache.Shared.EntityRelationDB.Insert(this, new EntityRelationItem(EntityType.Category, categoryId, EntityType.Contact, contactId, EntityRelationType.Link));
                 }
             }
-            OnDone?.Invoke(this, true, list);
+            OnDone?.Invoke(this, true, errors);
             if (progress != null)
             {
-                progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, num, count, StringTable.Get(13462)));
+                progress.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, index, count, StringTable.Get(13462)));
             }
         }
         catch (Exception exception)
         {
             s_logger.LogError(exception, StringTable.Get(13474));
-            list.Add(exception.Message);
-            OnDone?.Invoke(this, false, list);
+            errors.Add(exception.Message);
+            OnDone?.Invoke(this, false, errors);
         }
     }
 
     private CategoryLong GetCategory(string name, Guid parentId)
     {
         CategoryLong categoryLong = new CategoryLong();
-        CategoryLong categoryLong2 = categoryLong;
         Category category = new Category
         {
             Name = name,
             ParentId = parentId,
             OwnerId = Global.Global.LoginUserId
         };
-        categoryLong2.Category = category;
+        categoryLong.Category = category;
         categoryLong.OwnerEntity = new Entity(EntityType.User, Global.Global.LoginUserId);
         return categoryLong;
     }

@@ -38,7 +38,7 @@ public class ImportPortfolioService
     public void Process(DataTable dataTable, IProgress<AsyncRequestProgress>? progress)
     {
         if (dataTable == null) return;
-        var successInit = new List<string>();
+        var results = new List<string>();
         var columnsMapping = new Dictionary<string, DataColumn>();
         var customColumns = new List<DataColumn>();
         try
@@ -66,22 +66,22 @@ public class ImportPortfolioService
 
             if (columnsMapping.Count != 3)
             {
-                successInit.Add(LanguageService.GetString(LanguageItem.S_TEMPLATE_MISSING_EXCEL));
-                OnDone?.Invoke(this, false, successInit);
+                results.Add(LanguageService.GetString(LanguageItem.S_TEMPLATE_MISSING_EXCEL));
+                OnDone?.Invoke(this, false, results);
                 return;
             }
 
             var projectCustomFields = CustomFieldsHelper<ImportedProject>.GetCustomFields();
-            var unknowCustomField = new List<string>();
+            var unknownCustomFields = new List<string>();
             foreach (var col in customColumns)
                 if (!projectCustomFields.Values.ToList().Exists(s => s.EqualsInvariant(col.ColumnName)))
-                    unknowCustomField.Add(col.ColumnName);
+                    unknownCustomFields.Add(col.ColumnName);
 
-            if (unknowCustomField.Count != 0)
+            if (unknownCustomFields.Count != 0)
             {
-                successInit.Add(LanguageService.GetString(LanguageItem.S_UNKNOW_COLUMNS_EXCEL));
-                successInit.AddRange(unknowCustomField);
-                OnDone?.Invoke(this, false, successInit);
+                results.Add(LanguageService.GetString(LanguageItem.S_UNKNOW_COLUMNS_EXCEL));
+                results.AddRange(unknownCustomFields);
+                OnDone?.Invoke(this, false, results);
                 return;
             }
 
@@ -101,7 +101,7 @@ public class ImportPortfolioService
 
                 if (contactId == Guid.Empty)
                 {
-                    successInit.Add(LanguageService.GetString(LanguageItem.S_CONTACT_NOT_EXIST, email));
+                    results.Add(LanguageService.GetString(LanguageItem.S_CONTACT_NOT_EXIST, email));
                     continue;
                 }
 
@@ -117,7 +117,7 @@ public class ImportPortfolioService
                 var projectFound = ServerProvider.Server.ProjectDB.ProjectFromTicketId(compareKey);
                 if (projectFound is not null)
                 {
-                    successInit.Add(LanguageService.GetString(LanguageItem.S_TICKET_ID_EXIST, ticketId));
+                    results.Add(LanguageService.GetString(LanguageItem.S_TICKET_ID_EXIST, ticketId));
                     var projectLong = ServerProvider.Server.ProjectDB.Read(projectFound.Id);
                     ProjectDB.InsertProjectParticipant(new ProjectItem(projectFound), new ContactItem(contactId), true);
                     ProjectDB.InsertProjectParticipant(new ProjectItem(projectFound), new CompanyItem(companyIds[0]),
@@ -141,9 +141,9 @@ public class ImportPortfolioService
                     catch (Exception ex)
                     {
                         s_logger.LogError(ex, "# ImportService.Process.Update Error:");
-                        successInit.Add(LanguageService.GetString(LanguageItem.S_UPDATE_COMPANY_FAIL,
+                        results.Add(LanguageService.GetString(LanguageItem.S_UPDATE_COMPANY_FAIL,
                             projectLong.Project.Name));
-                        OnDone?.Invoke(this, false, successInit);
+                        OnDone?.Invoke(this, false, results);
                         return;
                     }
 
@@ -170,22 +170,22 @@ public class ImportPortfolioService
                 catch (Exception ex)
                 {
                     s_logger.LogError(ex, "# ImportService.Process.Insert Error:");
-                    successInit.Add(
+                    results.Add(
                         LanguageService.GetString(LanguageItem.S_CREATE_COMPANY_FAIL, projectLongNew.Project.Name));
-                    OnDone?.Invoke(this, false, successInit);
+                    OnDone?.Invoke(this, false, results);
                     return;
                 }
             }
 
-            OnDone?.Invoke(this, true, successInit);
+            OnDone?.Invoke(this, true, results);
             progress?.Report(new AsyncRequestProgress(AsyncRequestStatus.Running, index, total,
                 LanguageItem.S_CREATE_COMPANY_PORTFOLIO_DONE));
         }
         catch (Exception exception)
         {
             s_logger.LogError(exception, "# ImportService.Process Error:");
-            successInit.Add(exception.Message);
-            OnDone?.Invoke(this, false, successInit);
+            results.Add(exception.Message);
+            OnDone?.Invoke(this, false, results);
         }
     }
 
