@@ -35,7 +35,7 @@ namespace PELDEBEX.Client.Import.Main
     {
         private static readonly ILogger Log = AppLogger.CreateLogger(System.Reflection.MethodBase.GetCurrentMethod()?.DeclaringType);
 
-        #region Contructor
+        #region Constructor
         private readonly IOutlookProfileService _outlookProfileService = ApplicationDependencyInjection.ServiceProvider.GetService<IOutlookProfileService>();
         private readonly IOutlookAgentAddressService _agentSvc = ApplicationDependencyInjection.ServiceProvider.GetService<IOutlookAgentAddressService>();
 
@@ -122,7 +122,7 @@ namespace PELDEBEX.Client.Import.Main
             this.m_addCompany.Click += new EventHandler(this.m_addProperty_Click);
             this.m_btnSaveMapping.Click += new EventHandler(this.m_btnSaveMapping_Click);
             this.m_btnLoadMapping.Click += new EventHandler(this.m_btnLoadMapping_Click);
-            this.m_btnRemove.Click += new EventHandler(this.m_bdnRemove_Click);
+            this.m_btnRemove.Click += new EventHandler(this.m_btnRemove_Click);
             this.m_btnOptions.Click += new EventHandler(this.m_btnOptions_Click);
             this.m_btnImport.Click += new EventHandler(this.m_btnImport_Click);
             this.m_btnViewImportLog.Click += new EventHandler(this.m_btnViewImportLog_Click);
@@ -133,54 +133,54 @@ namespace PELDEBEX.Client.Import.Main
             LanguageService.LanguageChanged += new LanguageChangedDlg(this.OnLanguageChanged);
         }
 
-        private void m_cmbSrcType_SelectedIndexChanged(object e, EventArgs m)
+        private void m_cmbSrcType_SelectedIndexChanged(object sender, EventArgs e)
         {
             // the opened source and its mapping belong to the type it was opened for
             this.DisableGroupPanels();
         }
 
-        private void m_treDest_CellValueChanged(object e, CellValueChangedEventArgs m)
+        private void m_treDest_CellValueChanged(object sender, CellValueChangedEventArgs e)
         {
-            Property o = (Property)m.Node.Tag;
-            if (o.Name == "Value")
+            Property property = (Property)e.Node.Tag;
+            if (property.Name == "Value")
             {
-                string p = o.MappedColumn;
-                o.MappedValue = m.Value as string;
+                string column = property.MappedColumn;
+                property.MappedValue = e.Value as string;
                 foreach (DataRow row in this.m_dtSrc.Rows)
                 {
-                    row[p] = m.Value;
+                    row[column] = e.Value;
                 }
             }
         }
 
-        private void m_treDest_BeforeFocusNode(object e, BeforeFocusNodeEventArgs m)
+        private void m_treDest_BeforeFocusNode(object sender, BeforeFocusNodeEventArgs e)
         {
-            bool o = ((Property)m.Node.Tag).Name == "Value";
-            this.clmDest.OptionsColumn.AllowEdit = o;
-            this.m_btnAdd.Enabled = !o;
-            this.m_btnClear.Enabled = !o;
+            bool isValue = ((Property)e.Node.Tag).Name == "Value";
+            this.clmDest.OptionsColumn.AllowEdit = isValue;
+            this.m_btnAdd.Enabled = !isValue;
+            this.m_btnClear.Enabled = !isValue;
         }
 
-        private void m_lnkHelp_Click(object e, EventArgs m)
+        private void m_lnkHelp_Click(object sender, EventArgs e)
         {
-            string o = ((Control)e).Name;
-            char p = o[o.Length - 1];
-            string s = string.Format(LanguageService.GetString("PELDEBEX.Client.Import.HelpIndex." + p.ToString()), LanguageService.ProductName);
+            string name = ((Control)sender).Name;
+            char index = name[name.Length - 1];
+            string helpText = string.Format(LanguageService.GetString("PELDEBEX.Client.Import.HelpIndex." + index.ToString()), LanguageService.ProductName);
             Form _parentForm = ParentForm ?? PELDEBEX.Client.Global.Global.FrmMain;
-            new FrmHelpDoc(s, new Point(_parentForm.Width + _parentForm.Location.X + 5, _parentForm.Location.Y - 3), _parentForm.Height + 5, 250) { Owner = PELDEBEX.Client.Global.Global.FrmMain }.Show();
+            new FrmHelpDoc(helpText, new Point(_parentForm.Width + _parentForm.Location.X + 5, _parentForm.Location.Y - 3), _parentForm.Height + 5, 250) { Owner = PELDEBEX.Client.Global.Global.FrmMain }.Show();
         }
 
 
-        private void m_btnViewImportLog_Click(object e, EventArgs m)
+        private void m_btnViewImportLog_Click(object sender, EventArgs e)
         {
-            using (GUI.frmImportLog o = new GUI.frmImportLog(this.m_arrLog))
+            using (GUI.frmImportLog logForm = new GUI.frmImportLog(this.m_arrLog))
             {
-                o.ShowDialog();
+                logForm.ShowDialog();
             }
 
         }
 
-        private void m_bdnRemove_Click(object e, EventArgs m)
+        private void m_btnRemove_Click(object sender, EventArgs e)
         {
             this.ModifyToDefaultDest();
         }
@@ -188,93 +188,93 @@ namespace PELDEBEX.Client.Import.Main
         private void ModifyToDefaultDest()
         {
             this.m_hashDest = new Dictionary<string, string>();
-            foreach (TreeListNode a in this.m_treDest.Nodes)
+            foreach (TreeListNode node in this.m_treDest.Nodes)
             {
-                Property b = (Property)a.Tag;
-                b.MappedColumn = Property.EmptyMapping;
-                a[this.clmDest] = b.MappedColumn;
-                foreach (TreeListNode c in a.Nodes)
+                Property property = (Property)node.Tag;
+                property.MappedColumn = Property.EmptyMapping;
+                node[this.clmDest] = property.MappedColumn;
+                foreach (TreeListNode innerNode in node.Nodes)
                 {
-                    Property d = (Property)c.Tag;
-                    if (d.Name == "Value")
+                    Property innerProperty = (Property)innerNode.Tag;
+                    if (innerProperty.Name == "Value")
                     {
-                        this.m_hashDest[d.MappedColumn] = d.MappedColumn;
+                        this.m_hashDest[innerProperty.MappedColumn] = innerProperty.MappedColumn;
                         continue;
                     }
-                    d.MappedColumn = Property.EmptyMapping;
-                    c[this.clmDest] = d.MappedColumn;
+                    innerProperty.MappedColumn = Property.EmptyMapping;
+                    innerNode[this.clmDest] = innerProperty.MappedColumn;
                 }
             }
         }
 
-        private ISet<TreeListNode> PreloadProperty(string e)
+        private ISet<TreeListNode> PreloadProperty(string fileName)
         {
-            Property[] f = this.Importer.GetProperties();
-            f = MappingHelper.Load(e, f);
-            if (f == null)
+            Property[] properties = this.Importer.GetProperties();
+            properties = MappingHelper.Load(fileName, properties);
+            if (properties == null)
             {
                 PELDEBEXMessageBox.Show(LanguageService.GetString("MAPPING_NOT_COMPATIBLE"), LanguageService.GetString("MAPPING"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return null;
             }
 
             var _hashNodes = new HashSet<TreeListNode>();
-            foreach (Property a in f)
+            foreach (Property loadedProperty in properties)
             {
-                foreach (TreeListNode b in this.m_treDest.Nodes)
+                foreach (TreeListNode node in this.m_treDest.Nodes)
                 {
-                    if (((Property)b.Tag).FullName == a.FullName)
+                    if (((Property)node.Tag).FullName == loadedProperty.FullName)
                     {
-                        string c = string.Empty;
-                        Property d = null;
-                        if (a.HasInnerProperties)
+                        string innerColumn = string.Empty;
+                        Property innerProperty = null;
+                        if (loadedProperty.HasInnerProperties)
                         {
-                            foreach (Property e1 in a.InnerProperties)
+                            foreach (Property loadedInner in loadedProperty.InnerProperties)
                             {
-                                foreach (TreeListNode f1 in b.Nodes)
+                                foreach (TreeListNode innerNode in node.Nodes)
                                 {
-                                    if (((Property)f1.Tag).FullName == e1.FullName)
+                                    if (((Property)innerNode.Tag).FullName == loadedInner.FullName)
                                     {
-                                        if (e1.Name == "Value")
+                                        if (loadedInner.Name == "Value")
                                         {
-                                            if (!string.IsNullOrWhiteSpace(e1.MappedValue))
+                                            if (!string.IsNullOrWhiteSpace(loadedInner.MappedValue))
                                             {
-                                                _hashNodes.Add(f1);
-                                                f1[this.clmDest] = e1.MappedValue;
-                                                foreach (DataRow g1 in this.m_dtSrc.Rows)
+                                                _hashNodes.Add(innerNode);
+                                                innerNode[this.clmDest] = loadedInner.MappedValue;
+                                                foreach (DataRow row in this.m_dtSrc.Rows)
                                                 {
-                                                    g1[e1.MappedColumn] = e1.MappedValue;
+                                                    row[loadedInner.MappedColumn] = loadedInner.MappedValue;
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            if (!string.IsNullOrWhiteSpace(e1.MappedColumn))
+                                            if (!string.IsNullOrWhiteSpace(loadedInner.MappedColumn))
                                             {
-                                                _hashNodes.Add(f1);
+                                                _hashNodes.Add(innerNode);
                                             }
-                                            f1[this.clmDest] = e1.MappedColumn;
-                                            this.m_hashDest[e1.MappedColumn] = e1.MappedColumn;
+                                            innerNode[this.clmDest] = loadedInner.MappedColumn;
+                                            this.m_hashDest[loadedInner.MappedColumn] = loadedInner.MappedColumn;
                                         }
 
-                                        f1.Tag = e1;
-                                        c = e1.MappedColumn;
-                                        d = e1;
+                                        innerNode.Tag = loadedInner;
+                                        innerColumn = loadedInner.MappedColumn;
+                                        innerProperty = loadedInner;
                                     }
                                 }
                             }
 
-                            if (a.InnerProperties.Length == 1 && d != null)
+                            if (loadedProperty.InnerProperties.Length == 1 && innerProperty != null)
                             {
-                                b[this.clmDest] = c;
-                                b.Tag = d;
+                                node[this.clmDest] = innerColumn;
+                                node.Tag = innerProperty;
                             }
                         }
-                        else if (!string.IsNullOrEmpty(a.MappedColumn))
+                        else if (!string.IsNullOrEmpty(loadedProperty.MappedColumn))
                         {
-                            b[this.clmDest] = a.MappedColumn;
-                            this.m_hashDest[a.MappedColumn] = a.MappedColumn;
+                            node[this.clmDest] = loadedProperty.MappedColumn;
+                            this.m_hashDest[loadedProperty.MappedColumn] = loadedProperty.MappedColumn;
                         }
-                        b.Tag = a;
+                        node.Tag = loadedProperty;
                         break;
                     }
                 }
@@ -284,7 +284,7 @@ namespace PELDEBEX.Client.Import.Main
             return _hashNodes;
         }
 
-        private void m_btnLoadMapping_Click(object e, EventArgs m)
+        private void m_btnLoadMapping_Click(object sender, EventArgs e)
         {
             this.m_dlgMapping.Filter = this.m_strSaveMappingFilter;
             this.m_dlgMapping.Title = LanguageService.GetString("LOAD_MAPPING");
@@ -315,7 +315,7 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private void m_btnSaveMapping_Click(object e, EventArgs m)
+        private void m_btnSaveMapping_Click(object sender, EventArgs e)
         {
             this.m_dlgSaveFile.DefaultExt = ".mapping";
             this.m_dlgSaveFile.Filter = LanguageService.GetString("CONTACT_MAPPING") + " (*.mapping)|*.mapping";
@@ -326,62 +326,62 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private void m_btnOptions_Click(object e, EventArgs m)
+        private void m_btnOptions_Click(object sender, EventArgs e)
         {
-            using (GUI.frmImportOptions o = new GUI.frmImportOptions())
+            using (GUI.frmImportOptions optionsForm = new GUI.frmImportOptions())
             {
-                Type p = typeof(ImportedContact);
+                Type entityType = typeof(ImportedContact);
                 if (this.m_cmbSrcType.SelectedIndex == 1)
                 {
-                    p = typeof(ImportedProject);
+                    entityType = typeof(ImportedProject);
                 }
                 else if (this.m_cmbSrcType.SelectedIndex == 2)
                 {
-                    p = typeof(ImportedTask);
+                    entityType = typeof(ImportedTask);
                 }
                 else if (this.m_cmbSrcType.SelectedIndex == 3)
                 {
-                    p = typeof(ImportedCalendarEvent);
+                    entityType = typeof(ImportedCalendarEvent);
                 }
 
-                o.LoadImportParam(p, this.m_crtImportParam);
-                if (o.ShowDialog() == DialogResult.OK)
+                optionsForm.LoadImportParam(entityType, this.m_crtImportParam);
+                if (optionsForm.ShowDialog() == DialogResult.OK)
                 {
-                    this.m_crtImportParam = o.GetOptions();
+                    this.m_crtImportParam = optionsForm.GetOptions();
                 }
             }
         }
 
-        private void m_addProperty_Click(object e, EventArgs m)
+        private void m_addProperty_Click(object sender, EventArgs e)
         {
             Property _prop = null;
             string _displayName = string.Empty;
-            if (e == this.m_addPhoneNumber)
+            if (sender == this.m_addPhoneNumber)
             {
                 _prop = this.Importer.AddProperty(typeof(ImportPhoneNumber));
                 _displayName = this.AdjustNameInnerProperty(_prop);
                 this.AddNewColumn(ref this.m_dtSrc, _prop, _displayName);
                 this.m_hashDest[_prop.MappedColumn] = _prop.MappedColumn;
             }
-            else if (e == this.m_addPostAdd)
+            else if (sender == this.m_addPostAdd)
             {
                 _prop = this.Importer.AddProperty(typeof(ImportPostAddress));
                 _displayName = this.AdjustNameInnerProperty(_prop);
                 this.AddNewColumn(ref this.m_dtSrc, _prop, _displayName);
                 this.m_hashDest[_prop.MappedColumn] = _prop.MappedColumn;
             }
-            else if (e == this.m_addEmail)
+            else if (sender == this.m_addEmail)
             {
                 _prop = this.Importer.AddProperty(typeof(ImportEmailAddress));
                 _displayName = this.AdjustNameInnerProperty(_prop);
                 this.AddNewColumn(ref this.m_dtSrc, _prop, _displayName);
                 this.m_hashDest[_prop.MappedColumn] = _prop.MappedColumn;
             }
-            else if (e == this.m_addCompany)
+            else if (sender == this.m_addCompany)
             {
                 _prop = this.Importer.AddProperty(typeof(ImportCompany));
             }
-            else if (e == this.m_addCategory)
+            else if (sender == this.m_addCategory)
             {
                 _prop = this.Importer.AddProperty(typeof(ImportCategory));
             }
@@ -393,26 +393,26 @@ namespace PELDEBEX.Client.Import.Main
             this.m_treDest.BeginUnboundLoad();
             try
             {
-                TreeListNode a = this.m_treDest.AppendNode(new object[]
+                TreeListNode propNode = this.m_treDest.AppendNode(new object[]
                 { _prop.FullName,  string.Empty }, null, _prop);
                 if (_prop.HasInnerProperties)
                 {
-                    foreach (Property b in _prop.InnerProperties)
+                    foreach (Property inner in _prop.InnerProperties)
                     {
-                        if (b.Name == "Value")
+                        if (inner.Name == "Value")
                         {
-                            this.m_treDest.AppendNode(new object[] { b.DisplayName, _displayName }, a, b);
-                            this.m_hashDest[b.MappedColumn] = b.MappedColumn;
+                            this.m_treDest.AppendNode(new object[] { inner.DisplayName, _displayName }, propNode, inner);
+                            this.m_hashDest[inner.MappedColumn] = inner.MappedColumn;
                         }
                         else
                         {
-                            this.m_treDest.AppendNode(new object[] { b.DisplayName, string.Empty }, a, b);
+                            this.m_treDest.AppendNode(new object[] { inner.DisplayName, string.Empty }, propNode, inner);
                         }
                     }
 
-                    if (a.HasChildren && a.Nodes.Count == 1)
+                    if (propNode.HasChildren && propNode.Nodes.Count == 1)
                     {
-                        a.Nodes[0].Visible = false;
+                        propNode.Nodes[0].Visible = false;
                     }
                 }
             }
@@ -422,14 +422,14 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private void AddNewColumn(ref DataTable e, Property m, string o)
+        private void AddNewColumn(ref DataTable table, Property property, string defaultValue)
         {
-            string _columnName = m.FullName + "_";
-            DataColumn _newColumn = e.Columns.Add(_columnName, typeof(string));
-            _newColumn.ExtendedProperties.Add(m, m);
-            if (m.HasInnerProperties)
+            string _columnName = property.FullName + "_";
+            DataColumn _newColumn = table.Columns.Add(_columnName, typeof(string));
+            _newColumn.ExtendedProperties.Add(property, property);
+            if (property.HasInnerProperties)
             {
-                foreach (Property innerP in m.InnerProperties)
+                foreach (Property innerP in property.InnerProperties)
                 {
                     if (innerP.Name == "Value")
                     {
@@ -439,44 +439,44 @@ namespace PELDEBEX.Client.Import.Main
                 }
             }
 
-            foreach (DataRow row in e.Rows)
+            foreach (DataRow row in table.Rows)
             {
-                row[_newColumn] = o;
+                row[_newColumn] = defaultValue;
             }
         }
 
-        private void m_btnClear_Click(object e, EventArgs m)
+        private void m_btnClear_Click(object sender, EventArgs e)
         {
-            TreeListNode a = this.m_treDest.Selection[0];
-            if (a != null)
+            TreeListNode node = this.m_treDest.Selection[0];
+            if (node != null)
             {
-                Property b = a.Tag as Property;
-                if (b != null)
+                Property property = node.Tag as Property;
+                if (property != null)
                 {
-                    if (a.HasChildren)
+                    if (node.HasChildren)
                     {
-                        a.ExpandAll();
-                        foreach (TreeListNode c in a.Nodes)
+                        node.ExpandAll();
+                        foreach (TreeListNode innerNode in node.Nodes)
                         {
-                            Property d = (Property)c.Tag;
-                            if (!(d.Name == "Value"))
+                            Property innerProperty = (Property)innerNode.Tag;
+                            if (!(innerProperty.Name == "Value"))
                             {
-                                if (this.m_hashDest.ContainsKey(d.MappedColumn))
+                                if (this.m_hashDest.ContainsKey(innerProperty.MappedColumn))
                                 {
-                                    this.m_hashDest.Remove(d.MappedColumn);
+                                    this.m_hashDest.Remove(innerProperty.MappedColumn);
                                 }
-                                d.MappedColumn = Property.EmptyMapping;
-                                c[this.clmDest] = string.Empty;
+                                innerProperty.MappedColumn = Property.EmptyMapping;
+                                innerNode[this.clmDest] = string.Empty;
                             }
                         }
                     }
-                    if (this.m_hashDest.ContainsKey(b.MappedColumn))
+                    if (this.m_hashDest.ContainsKey(property.MappedColumn))
                     {
-                        this.m_hashDest.Remove(b.MappedColumn);
+                        this.m_hashDest.Remove(property.MappedColumn);
                     }
 
-                    a[this.clmDest] = string.Empty;
-                    b.MappedColumn = Property.EmptyMapping;
+                    node[this.clmDest] = string.Empty;
+                    property.MappedColumn = Property.EmptyMapping;
                     if (this.m_hashDest.Keys.Count == 0)
                     {
                         this.EnableGroupPanel(this.m_grpOptions, false);
@@ -486,7 +486,7 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private void m_btnImport_Click(object e, EventArgs m)
+        private void m_btnImport_Click(object sender, EventArgs e)
         {
             try
             {
@@ -508,25 +508,25 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private void m_treSrc_NodeCellStyle(object e, GetCustomNodeCellStyleEventArgs m)
+        private void m_treSrc_NodeCellStyle(object sender, GetCustomNodeCellStyleEventArgs e)
         {
-            if (m.Node == this.m_treSrc.Selection[0])
+            if (e.Node == this.m_treSrc.Selection[0])
             {
-                m.Appearance.BackColor = Color.LightBlue;
+                e.Appearance.BackColor = Color.LightBlue;
             }
         }
 
-        private void m_treDest_NodeCellStyle(object e, GetCustomNodeCellStyleEventArgs m)
+        private void m_treDest_NodeCellStyle(object sender, GetCustomNodeCellStyleEventArgs e)
         {
-            if (m.Node == this.m_treDest.Selection[0])
+            if (e.Node == this.m_treDest.Selection[0])
             {
-                m.Appearance.BackColor = Color.LightBlue;
-                Property _prop = (Property)m.Node.Tag;
+                e.Appearance.BackColor = Color.LightBlue;
+                Property _prop = (Property)e.Node.Tag;
                 clmDest.OptionsColumn.AllowEdit = _prop.Name == "Value";
             }
         }
 
-        private void m_btnAdd_Click(object e, EventArgs m)
+        private void m_btnAdd_Click(object sender, EventArgs e)
         {
             if (this.m_treSrc.Selection.Count == 0)
             {
@@ -602,18 +602,18 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private bool IsValidColumnName(string e)
+        private bool IsValidColumnName(string columnName)
         {
-            Regex m = new Regex(".+");
-            return m.IsMatch(e);
+            Regex regex = new Regex(".+");
+            return regex.IsMatch(columnName);
         }
 
-        private void m_treSrc_MouseDown(object e, MouseEventArgs m)
+        private void m_treSrc_MouseDown(object sender, MouseEventArgs e)
         {
             try
             {
-                string o = (string)this.m_treSrc.Selection[0][this.clmSrc];
-                this.m_treSrc.DoDragDrop(o, DragDropEffects.Copy);
+                string column = (string)this.m_treSrc.Selection[0][this.clmSrc];
+                this.m_treSrc.DoDragDrop(column, DragDropEffects.Copy);
             }
             catch (Exception ex)
             {
@@ -621,23 +621,23 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private async void m_btnOpen_Click(object e, EventArgs m)
+        private async void m_btnOpen_Click(object sender, EventArgs e)
         {
             this.importFromOutlookSucceeded = false;
             if (this.m_cmbSrcType.SelectedIndex == 1 && !Global.Global.IsEnabled(ClientFeatureType.ProjectInterface))
             {
-                string a = LanguageService.GetString("NOT_ENTITLED", new object[]
+                string message = LanguageService.GetString("NOT_ENTITLED", new object[]
                 {   EntityName.Project});
-                string b = LanguageService.GetString("LICENSE");
-                PELDEBEXMessageBox.Show(a, b, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                string caption = LanguageService.GetString("LICENSE");
+                PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
             }
 
             if (this.m_cmbDataSrc.SelectedIndex < 0 || this.m_cmbSrcType.SelectedIndex < 0)
             {
-                string a = LanguageService.GetString("CHOOSE_DATA_SOURCE");
-                string b = LanguageService.GetString("NOTIF");
-                PELDEBEXMessageBox.Show(a, b, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                string message = LanguageService.GetString("CHOOSE_DATA_SOURCE");
+                string caption = LanguageService.GetString("NOTIF");
+                PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return;
             }
 
@@ -645,10 +645,10 @@ namespace PELDEBEX.Client.Import.Main
             {
                 if (this.m_cmbSrcType.SelectedIndex == 1 || this.m_cmbSrcType.SelectedIndex == 3)
                 {
-                    string a = LanguageService.GetString("NO_SUPPORT_OUTLOOK_FOLDER", new object[]
+                    string message = LanguageService.GetString("NO_SUPPORT_OUTLOOK_FOLDER", new object[]
                   { EntityName.ProjectPlural.ToLower()});
-                    string b = LanguageService.GetString("NOTIF");
-                    PELDEBEXMessageBox.Show(a, b, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    string caption = LanguageService.GetString("NOTIF");
+                    PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     return;
                 }
 
@@ -686,10 +686,10 @@ namespace PELDEBEX.Client.Import.Main
                         {
                             this.DisableGroupPanels();
 
-                            OutlookReader o = new OutlookReader();
-                            o.WorkerCompleted += new AsyncWorker<List<PELDEBEX.Client.Outlook.Model.OutlookFolder>, DataTable>.WorkerCompletedDelegate(this.ImportDone);
-                            o.WorkerProgress += new AsyncWorker<List<PELDEBEX.Client.Outlook.Model.OutlookFolder>, DataTable>.WorkerProgressDelegate(this.ShowMessage);
-                            o.Run(listOutlooks.Select(viewModel => viewModel.NodeData as PELDEBEX.Client.Outlook.Model.OutlookFolder).ToList(), false, false, base.ParentForm);
+                            OutlookReader outlookReader = new OutlookReader();
+                            outlookReader.WorkerCompleted += new AsyncWorker<List<PELDEBEX.Client.Outlook.Model.OutlookFolder>, DataTable>.WorkerCompletedDelegate(this.ImportDone);
+                            outlookReader.WorkerProgress += new AsyncWorker<List<PELDEBEX.Client.Outlook.Model.OutlookFolder>, DataTable>.WorkerProgressDelegate(this.ShowMessage);
+                            outlookReader.Run(listOutlooks.Select(viewModel => viewModel.NodeData as PELDEBEX.Client.Outlook.Model.OutlookFolder).ToList(), false, false, base.ParentForm);
                         }
                     }
                 }
@@ -702,12 +702,12 @@ namespace PELDEBEX.Client.Import.Main
                 {
                     try
                     {
-                        OfficeUtils o = new OfficeUtils();
-                        if (!o.IsExcelInstalled())
+                        OfficeUtils officeUtils = new OfficeUtils();
+                        if (!officeUtils.IsExcelInstalled())
                         {
-                            string a = LanguageService.GetString("EXCEL_REQUIRED");
-                            string b = LanguageService.GetString("WARNING");
-                            PELDEBEXMessageBox.Show(a, b, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            string message = LanguageService.GetString("EXCEL_REQUIRED");
+                            string caption = LanguageService.GetString("WARNING");
+                            PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             return;
                         }
 
@@ -716,19 +716,19 @@ namespace PELDEBEX.Client.Import.Main
                         this.DisableGroupPanels();
 
 
-                        string a1 = this.m_dlgOpenFile.FileName;
-                        this.outlookFolder = ", " + a1 + ", ";
-                        ExcelReader o1 = new ExcelReader();
-                        o1.WorkerCompleted += new AsyncWorker<string, DataTable>.WorkerCompletedDelegate(this.ImportDone);
-                        o1.WorkerProgress += new AsyncWorker<string, DataTable>.WorkerProgressDelegate(this.ShowMessage);
-                        o1.Run(a1, false, false, base.ParentForm);
+                        string fileName = this.m_dlgOpenFile.FileName;
+                        this.outlookFolder = ", " + fileName + ", ";
+                        ExcelReader excelReader = new ExcelReader();
+                        excelReader.WorkerCompleted += new AsyncWorker<string, DataTable>.WorkerCompletedDelegate(this.ImportDone);
+                        excelReader.WorkerProgress += new AsyncWorker<string, DataTable>.WorkerProgressDelegate(this.ShowMessage);
+                        excelReader.Run(fileName, false, false, base.ParentForm);
                     }
                     catch
                     {
                         this.importFromOutlookSucceeded = false;
-                        string a1 = LanguageService.GetString("CANN_READ_FILE");
-                        string b = LanguageService.GetString("INFOS");
-                        PELDEBEXMessageBox.Show(a1, b, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        string message = LanguageService.GetString("CANN_READ_FILE");
+                        string caption = LanguageService.GetString("INFOS");
+                        PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         return;
                     }
 
@@ -743,12 +743,12 @@ namespace PELDEBEX.Client.Import.Main
                 {
                     this.importFromOutlookSucceeded = true;
                     this.DisableGroupPanels();
-                    string a1 = this.m_dlgOpenFile.FileName;
-                    this.outlookFolder = ", " + a1 + ", ";
-                    CSVReader a_1 = new CSVReader();
-                    a_1.WorkerCompleted += new AsyncWorker<string, DataTable>.WorkerCompletedDelegate(this.ImportDone);
-                    a_1.WorkerProgress += new AsyncWorker<string, DataTable>.WorkerProgressDelegate(this.ShowMessage);
-                    a_1.Run(a1, false, false, base.ParentForm);
+                    string fileName = this.m_dlgOpenFile.FileName;
+                    this.outlookFolder = ", " + fileName + ", ";
+                    CSVReader csvReader = new CSVReader();
+                    csvReader.WorkerCompleted += new AsyncWorker<string, DataTable>.WorkerCompletedDelegate(this.ImportDone);
+                    csvReader.WorkerProgress += new AsyncWorker<string, DataTable>.WorkerProgressDelegate(this.ShowMessage);
+                    csvReader.Run(fileName, false, false, base.ParentForm);
                 }
             }
 
@@ -772,16 +772,16 @@ namespace PELDEBEX.Client.Import.Main
         {
             var agentUrlAddress = _agentSvc.GetOutlookAgentUrlAddress();
             var profiles = await _outlookProfileService.LoadAllOutlookProfiles(agentUrlAddress);
-            var foulders = await _outlookProfileService.LoadAllFolders(agentUrlAddress, profiles.DefaultProfile);
+            var folders = await _outlookProfileService.LoadAllFolders(agentUrlAddress, profiles.DefaultProfile);
             var outlookFolders = new List<PELDEBEX.Client.Outlook.Model.OutlookFolder>();
 
             switch (this.m_cmbSrcType.SelectedIndex)
             {
                 case 0:
-                    outlookFolders = foulders.Where(m => m.OutlookType == OutlookType.Contact).ToList();
+                    outlookFolders = folders.Where(m => m.OutlookType == OutlookType.Contact).ToList();
                     break;
                 case 2:
-                    outlookFolders = foulders.Where(m => m.OutlookType == OutlookType.Task).ToList();
+                    outlookFolders = folders.Where(m => m.OutlookType == OutlookType.Task).ToList();
                     break;
             }
 
@@ -795,15 +795,15 @@ namespace PELDEBEX.Client.Import.Main
             this.EnableGroupPanel(this.m_grpStart, false);
         }
 
-        private void EnableGroupPanel(GroupControl e, bool m)
+        private void EnableGroupPanel(GroupControl groupControl, bool enabled)
         {
-            foreach (Control o in e.Controls)
+            foreach (Control control in groupControl.Controls)
             {
-                o.Enabled = m;
+                control.Enabled = enabled;
             }
         }
 
-        private void ShowMessage(object e, long m, long o, string p)
+        private void ShowMessage(object sender, long current, long total, string message)
         {
             if (base.InvokeRequired)
             {
@@ -811,22 +811,22 @@ namespace PELDEBEX.Client.Import.Main
                 {
                     this.messageProgressDlg = new MessageProgressDlg(this.ShowMessageProgress);
                 }
-                base.Invoke(this.messageProgressDlg, m, o, p);
+                base.Invoke(this.messageProgressDlg, current, total, message);
                 return;
             }
 
-            this.ShowMessageProgress(m, o, p);
+            this.ShowMessageProgress(current, total, message);
         }
 
-        private void ShowMessageProgress(long e, long m, string o)
+        private void ShowMessageProgress(long current, long total, string message)
         {
             this.m_prgLogin.Visible = true;
-            this.m_prgLogin.Properties.Maximum = (int)m;
+            this.m_prgLogin.Properties.Maximum = (int)total;
             this.m_prgLogin.Properties.Minimum = 0;
-            this.m_prgLogin.EditValue = (int)e;
+            this.m_prgLogin.EditValue = (int)current;
         }
 
-        private void ImportDone(object e, bool m, DataTable o)
+        private void ImportDone(object sender, bool success, DataTable result)
         {
             this.importFromOutlookSucceeded = false;
             this.EnableGroupPanel(this.m_grpMappings, true);
@@ -837,64 +837,64 @@ namespace PELDEBEX.Client.Import.Main
             this.m_addCategory.Enabled = this.m_cmbSrcType.SelectedIndex <= 1;
             this.m_hashDest = new Dictionary<string, string>();
             this.m_crtImportParam = new ImportParam();
-            if (m && o != null)
+            if (success && result != null)
             {
                 InitImporter();
-                this.CheckAddReflectionTable(ref o);
-                this.m_dtSrc = o;
+                this.CheckAddReflectionTable(ref result);
+                this.m_dtSrc = result;
                 this.ReloadColumnSrc();
             }
 
             this.m_prgLogin.Visible = false;
         }
 
-        private void CheckAddReflectionTable(ref DataTable e)
+        private void CheckAddReflectionTable(ref DataTable table)
         {
             if (this.m_cmbSrcType.SelectedIndex == 0)
             {
-                foreach (Property a in this.Importer.GetProperties())
+                foreach (Property property in this.Importer.GetProperties())
                 {
-                    if (a.HasInnerProperties)
+                    if (property.HasInnerProperties)
                     {
-                        if (a.InnerProperties.Any(innerP => innerP.Name == "Value"))
+                        if (property.InnerProperties.Any(innerP => innerP.Name == "Value"))
                         {
-                            this.AddNewColumn(ref e, a, this.AdjustNameInnerProperty(a));
+                            this.AddNewColumn(ref table, property, this.AdjustNameInnerProperty(property));
                         }
                     }
                 }
             }
         }
 
-        private string AdjustNameInnerProperty(Property e)
+        private string AdjustNameInnerProperty(Property property)
         {
-            if (e.Name == "PhoneNumbers")
+            if (property.Name == "PhoneNumbers")
             {
                 return LanguageService.GetString("OTHERS");
             }
-            else if (e.Name == "PostAddresses")
+            else if (property.Name == "PostAddresses")
             {
                 return LanguageService.GetString("OTHERS");
             }
-            else if (e.Name == "EmailAddresses")
+            else if (property.Name == "EmailAddresses")
             {
                 return LanguageService.GetString("OTHERS");
             }
 
-            return e.DisplayName;
+            return property.DisplayName;
         }
 
         private void ReloadColumnSrc()
         {
             this.m_treSrc.Nodes.Clear();
             this.m_treSrc.BeginUnboundLoad();
-            foreach (DataColumn a in this.m_dtSrc.Columns)
+            foreach (DataColumn column in this.m_dtSrc.Columns)
             {
-                if (a.ExtendedProperties.Count == 0)
+                if (column.ExtendedProperties.Count == 0)
                 {
                     this.m_treSrc.AppendNode(new object[]
                     {
-                         this.m_cmbDataSrc.SelectedIndex == 2 ? DataHelper.GetDisplayName(a.Caption) : a.Caption
-                    }, null, a.ColumnName);
+                         this.m_cmbDataSrc.SelectedIndex == 2 ? DataHelper.GetDisplayName(column.Caption) : column.Caption
+                    }, null, column.ColumnName);
                 }
             }
 
@@ -913,22 +913,22 @@ namespace PELDEBEX.Client.Import.Main
 
             this.m_treDest.Nodes.Clear();
             this.m_treDest.BeginUnboundLoad();
-            foreach (Property b in _props)
+            foreach (Property property in _props)
             {
                 TreeListNode _propNode = this.m_treDest.AppendNode(new object[]
-                { b.DisplayName, string.Empty }, null, b);
-                if (b.HasInnerProperties)
+                { property.DisplayName, string.Empty }, null, property);
+                if (property.HasInnerProperties)
                 {
-                    foreach (Property c in b.InnerProperties)
+                    foreach (Property inner in property.InnerProperties)
                     {
-                        if (c.Name == "Value")
+                        if (inner.Name == "Value")
                         {
-                            this.m_treDest.AppendNode(new object[] { c.DisplayName, this.AdjustNameInnerProperty(b) }, _propNode, c);
-                            this.m_hashDest[c.MappedColumn] = c.MappedColumn;
+                            this.m_treDest.AppendNode(new object[] { inner.DisplayName, this.AdjustNameInnerProperty(property) }, _propNode, inner);
+                            this.m_hashDest[inner.MappedColumn] = inner.MappedColumn;
                         }
                         else
                         {
-                            this.m_treDest.AppendNode(new object[] { c.DisplayName, string.Empty }, _propNode, c);
+                            this.m_treDest.AppendNode(new object[] { inner.DisplayName, string.Empty }, _propNode, inner);
                         }
                     }
 
@@ -952,7 +952,7 @@ namespace PELDEBEX.Client.Import.Main
             this.InitFields();
         }
 
-        private void DoProgress(object e, long m, long o, long p, string s)
+        private void DoProgress(object sender, long curValue, long minValue, long maxValue, string message)
         {
             if (base.InvokeRequired)
             {
@@ -960,21 +960,21 @@ namespace PELDEBEX.Client.Import.Main
                 {
                     this.progressDlg = new ProgressDlg(this.DoProgressInvoke);
                 }
-                base.BeginInvoke(this.progressDlg, e, m, o, p, s);
+                base.BeginInvoke(this.progressDlg, sender, curValue, minValue, maxValue, message);
                 return;
             }
 
-            this.DoProgressInvoke(e, m, o, p, s);
+            this.DoProgressInvoke(sender, curValue, minValue, maxValue, message);
         }
 
-        private void DoProgressInvoke(object e, long m, long o, long p, string s)
+        private void DoProgressInvoke(object sender, long curValue, long minValue, long maxValue, string message)
         {
-            this.m_prgImport.Properties.Minimum = (int)o;
-            this.m_prgImport.Properties.Maximum = (int)p;
-            this.m_prgImport.EditValue = (int)m;
+            this.m_prgImport.Properties.Minimum = (int)minValue;
+            this.m_prgImport.Properties.Maximum = (int)maxValue;
+            this.m_prgImport.EditValue = (int)curValue;
         }
 
-        private void DoDone(object e, bool m, List<string> o)
+        private void DoDone(object sender, bool success, List<string> errors)
         {
             if (base.InvokeRequired)
             {
@@ -982,34 +982,34 @@ namespace PELDEBEX.Client.Import.Main
                 {
                     this.doneDlg = new DoneDlg(this.DoDoneInvoke);
                 }
-                base.BeginInvoke(this.doneDlg, e, m, o);
+                base.BeginInvoke(this.doneDlg, sender, success, errors);
                 return;
             }
 
-            this.DoDoneInvoke(e, m, o);
+            this.DoDoneInvoke(sender, success, errors);
         }
 
-        private void DoDoneInvoke(object e, bool m, List<string> o)
+        private void DoDoneInvoke(object sender, bool success, List<string> errors)
         {
             this.m_prgImport.Visible = false;
             this.Importer.OnDone -= new DoneDlg(this.DoDone);
             this.Importer.OnProgress -= new ProgressDlg(this.DoProgress);
-            string p = string.Format(LanguageService.GetString("IMPORT_OF_COMPLETED"), this.m_cmbSrcType.EditValue.ToString().ToLower());
-            if (!m || o.Count > 0)
+            string message = string.Format(LanguageService.GetString("IMPORT_OF_COMPLETED"), this.m_cmbSrcType.EditValue.ToString().ToLower());
+            if (!success || errors.Count > 0)
             {
-                if (o != null)
+                if (errors != null)
                 {
-                    this.m_arrLog = o;
+                    this.m_arrLog = errors;
                 }
-                p += LanguageService.GetString("ERR_OCCURED");
+                message += LanguageService.GetString("ERR_OCCURED");
                 this.m_btnViewImportLog.Visible = true;
             }
 
-            PELDEBEXMessageBox.Show(p, LanguageService.GetString("CONTACT_IMPORT"), MessageBoxButtons.OK);
+            PELDEBEXMessageBox.Show(message, LanguageService.GetString("CONTACT_IMPORT"), MessageBoxButtons.OK);
 
         }
 
-        private void OnLanguageChanged(object e, string m)
+        private void OnLanguageChanged(object sender, string languageCode)
         {
             if (base.InvokeRequired)
             {

@@ -42,13 +42,13 @@ namespace PELDEBEX.Client.Import.Main
             Language.LanguageService.LanguageChanged += new Language.LanguageChangedDlg(LanguageService_LanguageChanged);
         }
 
-        private void BtnOk_Click(object e, EventArgs m)
+        private void BtnOk_Click(object sender, EventArgs e)
         {
             DialogResult = DialogResult.OK;
             Close();
         }
 
-        private void BtnCancel_Click(object e, EventArgs m)
+        private void BtnCancel_Click(object sender, EventArgs e)
         {
             DialogResult = DialogResult.Cancel;
             Close();

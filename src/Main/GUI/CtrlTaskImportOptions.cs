@@ -75,7 +75,7 @@ namespace PELDEBEX.Client.Import.Main.GUI
             return m_importParam;
         }
 
-        private void LanguageService_LanguageChanged(object e, string m)
+        private void LanguageService_LanguageChanged(object sender, string languageCode)
         {
             if (this.InvokeRequired)
             {

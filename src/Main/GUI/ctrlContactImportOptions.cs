@@ -169,8 +169,8 @@ namespace PELDEBEX.Client.Import.Main.GUI
         /// <summary>
         /// Notification received when the language changed.
         /// </summary>
-        /// <param name="e"></param>
-        private void LanguageService_LanguageChanged(System.Object e, string m)
+        /// <param name="languageCode"></param>
+        private void LanguageService_LanguageChanged(System.Object sender, string languageCode)
         {
             // Marshal to the UI thread if needed.
             if (InvokeRequired)
