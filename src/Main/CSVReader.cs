@@ -11,7 +11,7 @@ public class CSVReader : AsyncWorker<string, DataTable>
 
     protected override DataTable _Run(string path)
     {
-        m_logger.LogDebug("# Enter ExcelReader._Run");
+        m_logger.LogDebug("# Enter CSVReader._Run");
         OnWorkerProgress(0,
             1,
             GetString(LanguageItem.S_LOADING, PELDEBEX.Client.Config.EntityName.ContactPlural.ToLower()));

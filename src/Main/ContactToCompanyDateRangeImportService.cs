@@ -337,7 +337,7 @@ namespace PELDEBEX.Client.Import.Main
                         InternalSave(contact, company);
 
                         //date ranges
-                        InternaImport(contact, company, d.Value);
+                        InternalImport(contact, company, d.Value);
                     }
                     catch (Exception ex)
                     {
@@ -352,7 +352,7 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private void InternaImport(ContactLong contact, CompanyLong company, IList<ContactToCompanyDateRangeRecord> contactToCompanyDateRanges)
+        private void InternalImport(ContactLong contact, CompanyLong company, IList<ContactToCompanyDateRangeRecord> contactToCompanyDateRanges)
         {
             IList<ContactToCompanyDateRange> dateRanges = dateRangeService.LoadAll(contact.Contact.Id, company.Company.Id);
 

@@ -162,7 +162,7 @@ namespace PELDEBEX.Client.Import.Main
             }
         }
 
-        private void Import3_Click(object sender, EventArgs e)
+        private void btnChange_Click(object sender, EventArgs e)
         {
             IModule module = ModuleInfoCollection.InstanceOf()["EntityModule.FrmCategorySelect.Frm-EntityModule.FrmCategorySelect"]
                 .CreateModule(
@@ -217,7 +217,7 @@ namespace PELDEBEX.Client.Import.Main
             this.openFileDialog = new System.Windows.Forms.OpenFileDialog();
             this.labelControl1 = new DevExpress.XtraEditors.LabelControl();
             this.Label_Path = new DevExpress.XtraEditors.LabelControl();
-            this.Import3 = new DevExpress.XtraEditors.SimpleButton();
+            this.btnChange = new DevExpress.XtraEditors.SimpleButton();
             this.txtValidationMsg = new DevExpress.XtraEditors.MemoEdit();
             ((System.ComponentModel.ISupportInitialize)(this.progressBarControl1.Properties)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.txtFilePath.Properties)).BeginInit();
@@ -285,14 +285,14 @@ namespace PELDEBEX.Client.Import.Main
             this.Label_Path.TabIndex = 14;
             this.Label_Path.Text = "All Category";
             // 
-            // Import3
+            // btnChange
             // 
-            this.Import3.Location = new System.Drawing.Point(306, 49);
-            this.Import3.Name = "Import3";
-            this.Import3.Size = new System.Drawing.Size(75, 23);
-            this.Import3.TabIndex = 15;
-            this.Import3.Text = "Change";
-            this.Import3.Click += new System.EventHandler(this.Import3_Click);
+            this.btnChange.Location = new System.Drawing.Point(306, 49);
+            this.btnChange.Name = "btnChange";
+            this.btnChange.Size = new System.Drawing.Size(75, 23);
+            this.btnChange.TabIndex = 15;
+            this.btnChange.Text = "Change";
+            this.btnChange.Click += new System.EventHandler(this.btnChange_Click);
             // 
             // txtValidationMsg
             // 
@@ -307,7 +307,7 @@ namespace PELDEBEX.Client.Import.Main
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(393, 307);
             this.Controls.Add(this.txtValidationMsg);
-            this.Controls.Add(this.Import3);
+            this.Controls.Add(this.btnChange);
             this.Controls.Add(this.Label_Path);
             this.Controls.Add(this.labelControl1);
             this.Controls.Add(this.txtFilePath);
@@ -338,7 +338,7 @@ namespace PELDEBEX.Client.Import.Main
         private System.Windows.Forms.OpenFileDialog openFileDialog;
         private LabelControl labelControl1;
         private LabelControl Label_Path;
-        private SimpleButton Import3;
+        private SimpleButton btnChange;
         private MemoEdit txtValidationMsg;
 
 

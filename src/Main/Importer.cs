@@ -332,7 +332,7 @@ namespace PELDEBEX.Client.Import.Main
                             companyLong.Company.CompanyName = company;
                             companyLong.Company.Homepage = importedCompany.WebPage;
                             companyLong.Company.Comment = importedCompany.Comment;
-                            ((EntityBase)companyLong.Company).OwnerId = Global.LoginUserId;
+                            companyLong.Company.OwnerId = Global.LoginUserId;
                             PhoneNumber[] phoneNumbers = importedContact.GetPhoneNumbers();
                             PostAddress[] postAddresses = importedContact.GetPostAddresses();
 
@@ -487,9 +487,9 @@ namespace PELDEBEX.Client.Import.Main
                                 if (categoryItems.Count == 0)
                                 {
                                     Category category = new Category { ParentId = Shared.CategoryDB.GetCategoryRoot().CategoryId, Name = name };
-                                    ((EntityBase)category).OwnerId = Global.LoginUserId;
+                                    category.OwnerId = Global.LoginUserId;
                                     CategoryLong categoryLong = new CategoryLong { Category = category, OwnerEntity = new Entity(EntityType.user, Global.LoginUserId) };
-                                    using (var exeuctionTime2 = new MeasureExecutionTime("Importer.Insert.Category"))
+                                    using (var executionTime2 = new MeasureExecutionTime("Importer.Insert.Category"))
                                     {
                                         categoryId = Shared.CategoryDB.Insert(Logger, categoryLong);
                                     }
@@ -988,7 +988,7 @@ namespace PELDEBEX.Client.Import.Main
                         };
                     }
 
-                    ((EntityBase)contactLong.Contact).OwnerId = Global.LoginUserId;
+                    contactLong.Contact.OwnerId = Global.LoginUserId;
                     contactLong.EmailAddresses = importedContact.GetEmailAddresses();
                     if (contactLong.EmailAddresses.Count > 0)
                     {
@@ -1593,16 +1593,16 @@ namespace PELDEBEX.Client.Import.Main
         }
         #region Calendar Import
 
-        internal static bool ImportCalendar(ImportedCalendarEvent calSentence, List<IEntityItem> itemRelations, ImportParam importParam, ref List<string> errors)
+        internal static bool ImportCalendar(ImportedCalendarEvent calendarEvent, List<IEntityItem> itemRelations, ImportParam importParam, ref List<string> errors)
         {
             try
             {
-                if (calSentence == null)
+                if (calendarEvent == null)
                     return false;
-                if (string.IsNullOrEmpty(calSentence.Subject) && string.IsNullOrEmpty(calSentence.Description))
+                if (string.IsNullOrEmpty(calendarEvent.Subject) && string.IsNullOrEmpty(calendarEvent.Description))
                     return false;
 
-                if (calSentence.StartDate == DateTime.MinValue || calSentence.EndDate == DateTime.MinValue)
+                if (calendarEvent.StartDate == DateTime.MinValue || calendarEvent.EndDate == DateTime.MinValue)
                     return false;
 
                 var newCal = new CalendarLong
@@ -1611,20 +1611,19 @@ namespace PELDEBEX.Client.Import.Main
                     {
                         CalendarType = PELDEBEX.ServerCluster.Calendar.CalendarType.Meeting,
                         IsPELDEBEXMeeting = true,
-                        StartTime = calSentence.StartDate.ToUniversalTime(),
-                        EndTime = calSentence.EndDate.ToUniversalTime(),
-                        AllDay = calSentence.IsAllDayEvent
+                        StartTime = calendarEvent.StartDate.ToUniversalTime(),
+                        EndTime = calendarEvent.EndDate.ToUniversalTime(),
+                        AllDay = calendarEvent.IsAllDayEvent
                     }
 
                 };
-                if (!string.IsNullOrEmpty(calSentence.Label))
+                if (!string.IsNullOrEmpty(calendarEvent.Label))
                 {
-                    string sLabel = calSentence.Label;
-                    newCal.Calendar.VisualLabelId = GetLabelIdFromName(sLabel);
+                    newCal.Calendar.VisualLabelId = GetLabelIdFromName(calendarEvent.Label);
                 }
-                newCal.Calendar.Subject = calSentence.Subject;
+                newCal.Calendar.Subject = calendarEvent.Subject;
                 newCal.Calendar.VisualStatusId = 0;
-                newCal.Calendar.Location = calSentence.Location;
+                newCal.Calendar.Location = calendarEvent.Location;
                 newCal.Calendar.CreatedBy = Global.LoginUserId;
                 newCal.Calendar.ModifiedBy = Global.LoginUserId;
                 newCal.Calendar.OwnerId = Global.LoginUserId;
@@ -1633,7 +1632,7 @@ namespace PELDEBEX.Client.Import.Main
                 newCal.Calendar.UID = string.Empty;
                 newCal.Recurrence = null;
                 newCal.Calendar.RecurrenceType = PELDEBEX.ServerCluster.Calendar.RecurrenceType.None;
-                newCal.BodyText = HtmlUtils.GetInnerText(calSentence.Description);
+                newCal.BodyText = HtmlUtils.GetInnerText(calendarEvent.Description);
 
                 if (newCal.BodyText != null)
                     newCal.TempLoc = MhtUtils.ConvertHtmlBodyToMhtFile(newCal.BodyText, Global.TempPath);
@@ -1662,16 +1661,16 @@ namespace PELDEBEX.Client.Import.Main
             }
             catch (Exception exception)
             {
-                Logger.LogError(exception, "ImportCalSentence");
-                ReportCalImportError(errors, calSentence, exception);
+                Logger.LogError(exception, "ImportCalendar");
+                ReportCalImportError(errors, calendarEvent, exception);
                 return false;
             }
         }
 
 
-        private static void ReportCalImportError(IList<string> errors, ImportedCalendarEvent calSentence, Exception exception)
+        private static void ReportCalImportError(IList<string> errors, ImportedCalendarEvent calendarEvent, Exception exception)
         {
-            string error = calSentence.ReportError();
+            string error = calendarEvent.ReportError();
             HandleImportError(errors, error, exception);
         }
         private static Guid GetLabelIdFromName(string name)

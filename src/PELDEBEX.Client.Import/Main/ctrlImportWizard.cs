@@ -1188,20 +1188,20 @@ namespace PELDEBEX.Client.Import.Main
 		{
 			m_ifReloading = false;
 
-            string case0 = PELDEBEX.Client.Language.LanguageService.GetString("ImportWizard.Caption");
+            string caption = PELDEBEX.Client.Language.LanguageService.GetString("ImportWizard.Caption");
             string message;
 
 			if (m_cmbImportType.SelectedIndex == 1 &&
 				!PELDEBEX.Client.Global.Global.IsEnabled(ClientFeatureType.ProjectImport))
             {
                 message = PELDEBEX.Client.Language.LanguageService.GetString("ImportWizard.Message3");
-                PELDEBEXMessageBox.Show(message, case0, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
 			else if (m_rdoSource.SelectedIndex < 0 ||
 				m_cmbImportType.SelectedIndex < 0)
             {
                 message = PELDEBEX.Client.Language.LanguageService.GetString("ImportWizard.Message1");
-                PELDEBEXMessageBox.Show(message, case0, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			}
 			else
 			{
@@ -1212,7 +1212,7 @@ namespace PELDEBEX.Client.Import.Main
 						m_cmbImportType.SelectedIndex == 3)
                     {
                         message = PELDEBEX.Client.Language.LanguageService.GetString("ImportWizard.Message2");
-                        PELDEBEXMessageBox.Show(message, case0, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
 						return;
 					}
@@ -1258,7 +1258,7 @@ namespace PELDEBEX.Client.Import.Main
                             if (!isExcelInstalled)
                             {
                                 message = PELDEBEX.Client.Language.LanguageService.GetString("ImportWizard.Message4");
-                                PELDEBEXMessageBox.Show(message, case0, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 
                                 return;
                             }
@@ -1280,7 +1280,7 @@ namespace PELDEBEX.Client.Import.Main
                         {
                             m_ifReloading = false;
                             message = PELDEBEX.Client.Language.LanguageService.GetString("ImportWizard.Message5");
-                            PELDEBEXMessageBox.Show(message, case0, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                            PELDEBEXMessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                             return;
                         }
 					}
