@@ -150,29 +150,29 @@ namespace PELDEBEX.Client.Import.Main
 
         #region Method
 
-        private void AddCompanies(IEnumerable<ImportCompany> e)
+        private void AddCompanies(IEnumerable<ImportCompany> companies)
         {
-            Companies.AddRange(e);
+            Companies.AddRange(companies);
         }
 
-        private void AddPhoneNumbers(IEnumerable<ImportPhoneNumber> e)
+        private void AddPhoneNumbers(IEnumerable<ImportPhoneNumber> phoneNumbers)
         {
-            PhoneNumbers.AddRange(e);
+            PhoneNumbers.AddRange(phoneNumbers);
         }
 
-        private void AddPostAddresses(IEnumerable<ImportPostAddress> e)
+        private void AddPostAddresses(IEnumerable<ImportPostAddress> postAddresses)
         {
-            PostAddresses.AddRange(e);
+            PostAddresses.AddRange(postAddresses);
         }
 
-        private void AddEmailAddresses(IEnumerable<ImportEmailAddress> e)
+        private void AddEmailAddresses(IEnumerable<ImportEmailAddress> emailAddresses)
         {
-            EmailAddresses.AddRange(e);
+            EmailAddresses.AddRange(emailAddresses);
         }
 
-        private void AddCategories(IEnumerable<ImportCategory> e)
+        private void AddCategories(IEnumerable<ImportCategory> categories)
         {
-            Categories.AddRange(e);
+            Categories.AddRange(categories);
         }
 
         public override void Add(object list)

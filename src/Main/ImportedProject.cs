@@ -100,9 +100,9 @@ namespace PELDEBEX.Client.Import.Main
 
         #region Method
 
-        private void AddCategories(List<ImportCategory> e)
+        private void AddCategories(List<ImportCategory> categories)
         {
-            Categories.AddRange(e);
+            Categories.AddRange(categories);
         }
 
         public override void Add(object list)
